@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class LifeLineButton : MonoBehaviour {
+
+    public LifeLineType LifeLine { get; set; }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[System.Serializable]
+public class LifeLineCount{
+	public LifeLineType LifeLine { get; set; }
+}

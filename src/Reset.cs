@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class Reset : MonoBehaviour
+{
+    void Awake()
+    {
+        // Wipes every saved preference each time this object wakes.
+        PlayerPrefs.DeleteAll();
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public class VersionResponse
+{
+    public VersionResponse()
+    {
+    }
+
+    public string Version { get; set; }
+}
