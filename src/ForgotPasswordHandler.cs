@@ -199,11 +199,11 @@ public class ForgotPasswordHandler : Singleton<ForgotPasswordHandler>
             string generatedKey = Utility.GetRandomString();
             PlayerPrefs.SetString("SecurityKey", generatedKey);
 
-            //using gmail SMTP
+            //SMTP host and port from the SMTP_HOST and SMTP_PORT settings, gmail by default
             string fromEmail = "noreply@mailer.example";
             string alsoFromEmail = "YOUR_SMTP_PASSWORD";
             MailMessage mail = new MailMessage(fromEmail, toEmail);
-            SmtpClient client = new SmtpClient("smtp.gmail.com", 587);
+            SmtpClient client = new SmtpClient(Environment.GetEnvironmentVariable("SMTP_HOST") ?? "smtp.gmail.com", int.Parse(Environment.GetEnvironmentVariable("SMTP_PORT") ?? "587"));
 
             mail.Subject = "Trivia Smash Reset password";
             mail.Body = string.Format("Your security key to reset password for username {0} is : {1}", username, generatedKey);

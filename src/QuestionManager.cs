@@ -444,6 +444,7 @@ public class QuestionManager : Singleton<QuestionManager>
 
 	void SinglePlayerNextQuestion()
 	{
+		NextQuestion();
 	}
 
 	public void ShowSwapQuestion()

@@ -55,3 +55,28 @@ public class MailStatus
     public string email { get; set; }
     public bool exists { get; set; }
 }
+
+/// <summary>
+/// One question as the question server sends it, in a JSON array read by LitJson;
+/// Question(QuestionModel) copies it. Qid and the texts are JSON strings, IsBonus and HasImage
+/// JSON booleans.
+/// </summary>
+[Serializable]
+public class QuestionModel
+{
+    public QuestionModel()
+    {
+
+    }
+
+    public string Qid { get; set; }
+    public string Question { get; set; }
+    public string Answer { get; set; }
+    public string Option1 { get; set; }
+    public string Option2 { get; set; }
+    public string Option3 { get; set; }
+    public string Option4 { get; set; }
+    public bool IsBonus { get; set; }
+    public bool HasImage { get; set; }
+    public string Category { get; set; }
+}

@@ -193,7 +193,7 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 
 	public IEnumerator GetPotentialRewards(string venueId = null) {
 
-		string URL = "https://rewards-api.example:443/api/v1/rewards/potential" + "?playerId="+RewardsProfile.RPPlayerId;
+		string URL = "https://rewards-api.example:443/api/v1/rewards/potential";
 
 		GamesparksManager.StartLoading();
 

@@ -3,6 +3,10 @@ using System.Collections;
 using UnityEngine.UI;
 
 class RippleImage: MonoBehaviour {
+	void Start() {
+		StartCoroutine(Ripple());
+	}
+
 	private IEnumerator Ripple() {
 		float animTime = 1.0f;
 		float tempTime = 0.0f;

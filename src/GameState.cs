@@ -1,0 +1,10 @@
+public enum GameState
+{
+	PlayerInput,
+	Playing,
+	Waiting,
+	Lobby,
+	Menu,
+	CategorySelect,
+	GameOver
+}
