@@ -38,6 +38,9 @@ namespace Host
 			EngineHost.ExceptionReported = ex => Print(Describe(ex));
 
 			Stubs.Server.WebServers.Install();
+			// The servers' clock runs with the run's frames and pauses (contest countdowns follow `wait`).
+			var started = DateTime.UtcNow;
+			Stubs.Server.WebServers.Clock = () => started.AddSeconds(Time.realtimeSinceStartup);
 			Stubs.GameSparksBackend.Install();
 			Stubs.Services.ServiceStubs.Install();
 
@@ -259,6 +262,8 @@ namespace Host
 		void Add(string typeName)
 		{
 			var type = ComponentType(typeName);
+			if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
+				throw new ArgumentException(typeName + " is not a component");
 			GameObject go = null;
 			EngineHost.Call(() =>
 			{

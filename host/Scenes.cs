@@ -107,7 +107,8 @@ namespace Host
 			forgot.LoginPanel = Kit.R(loginPanel);
 
 			Kit.Root("FacebookRegisterManager").AddComponent<FacebookRegisterManager>();
-			var fbDetails = Kit.Root("FacebookExtraDetailsManager").AddComponent<FacebookExtraDetailsManager>();
+			// On the panel it fills, so it wakes (and fetches the venues) when the panel first shows.
+			var fbDetails = fbPanel.AddComponent<FacebookExtraDetailsManager>();
 			fbDetails.UserName = Field(fbPanel, "UserName", true);
 			fbDetails.HomeVenue = DropDown<NewDropDown>(fbPanel, "HomeVenue");
 
@@ -155,7 +156,8 @@ namespace Host
 			var loading = Kit.Child(canvas, "LoadingPanel", false);
 			Bars(loading);
 			var single = Kit.Child(gameover, "SinglePlayerGameOver", false);
-			var sessionLB = Kit.Child(gameover, "SessionLBPanel", false);
+			// Shown in the lobby (the game-over panel between rounds); the single-player game over hides it.
+			var sessionLB = Kit.Child(gameover, "SessionLBPanel");
 			var questionPanel = Kit.Child(game, "QuestionPanel");
 			Kit.Add<Animator>(game);
 			Kit.Add<Animator>(xp);
@@ -354,7 +356,8 @@ namespace Host
 			sm.MainMenuXPText = Kit.Add<Text>(Kit.Child(main, "MainMenuXPText"));
 			sm.HomeScreenXPSlider = Kit.Add<Slider>(Kit.Child(main, "HomeScreenXPSlider"));
 			sm.PassesText = Kit.Add<Text>(Kit.Child(main, "PassesText"));
-			sm.StarText = Kit.Add<Text>(Kit.Child(main, "StarText"));
+			// The reward screen's "+N" stars (StatsManager.SetXPText).
+			sm.StarText = Kit.Add<Text>(Kit.Child(xp, "StarText"));
 			sm.XPBoostTimerText = Kit.Add<Text>(Kit.Child(main, "XPBoost/XPBoostTimerText", false));
 			sm.XPBoostMultiplierText = Kit.Add<Text>(Kit.Child(main, "XPBoost/XPBoostMultiplierText", false));
 			sm.XPBoostMultiplierText.text = "x2";

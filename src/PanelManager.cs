@@ -71,11 +71,11 @@ public class PanelManager : Singleton<PanelManager>
                 return;
             }
 
-            // This check does not return. If a game is running, it opens the exit panel and then
-            // the checks below still run against the updated CurrentPanel.
+            // In a running game the back key asks for exit confirmation.
             if (GameManager.Instance.IsInGame())
             {
                 ShowExitGamePanel();
+                return;
             }
 
             // On the connect, wait and session setup screens the back key asks for exit

@@ -1,4 +1,3 @@
-global using Assets.Scripts;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,19 +1,18 @@
 // jobs.md 10, 18, 19, 21: one short test each, driven through the host's commands.
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Host;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Tests
 {
 	public class JobTests
 	{
-		const string Answers = "Canvas/GamePanel/QuestionPanel/Answers/Answer";
-
-		static int Count(string text, string part)
-		{
-			return Regex.Matches(text, Regex.Escape(part)).Count;
-		}
+		const string Question = "Canvas/GamePanel/QuestionPanel/";
+		const string LifeLine = "Canvas/GamePanel/LifeLines/LifeLine0";
 
 		static float Number(string output)
 		{
@@ -21,62 +20,124 @@ namespace Tests
 			return float.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
 		}
 
-		// Job 10: a 50/50 lifeline disables two wrong answers, once per question.
+		/// <summary>Lets game time pass in half seconds until the command prints that text.</summary>
+		static void WaitFor(Play play, string command, string text, float seconds = 60f)
+		{
+			for (float t = 0; !play.Do(command).Contains(text); t += 0.5f)
+			{
+				Assert.True(t < seconds, "no \"" + text + "\" from " + command);
+				play.Do("wait 0.5");
+			}
+		}
+
+		/// <summary>A registered player in the venue contest of code 1234, its first question up.</summary>
+		static string Contest(Play play)
+		{
+			var output = play.Register() + play.Do("tap PanelManager.ShowStartPanel",
+				"type Canvas/SessionSetupPanel/ContestCode 1234", "tap SessionManager.FindSession");
+			WaitFor(play, "get GameManager.GameState", "= Playing");
+			return output;
+		}
+
+		static string Shown(Play play, string path)
+		{
+			return Regex.Match(play.Do("show " + path), "text=\"(.*)\"").Groups[1].Value;
+		}
+
+		// Job 10: 50/50 disables two wrong answers; one lifeline per question; swap shows the reserve
+		// question; each use is saved; a right bonus answer gives one.
 		[Fact]
-		public void FiftyFiftyLifelineDisablesTwoWrongAnswers()
+		public void Lifelines()
 		{
 			using (var play = new Play())
 			{
-				var output = play.QuickGame();
-				Assert.Equal("Game", play.Scene);
-				output += play.Do("tap LifeLineManager.AddLifeLine L5050", "tap LifeLineManager.AddLifeLine L5050",
-					"click Canvas/GamePanel/LifeLines/LifeLine0");
-				var shown = play.Do("show " + Answers + "0", "show " + Answers + "1", "show " + Answers + "2", "show " + Answers + "3");
-				Assert.Equal(2, Count(shown, "interactable=False"));
-				// used once per question: the second one stays
-				output += play.Do("click Canvas/GamePanel/LifeLines/LifeLine0", "get LifeLineManager.LifeLines");
-				Assert.Equal(2, Count(play.Do("show " + Answers + "0", "show " + Answers + "1", "show " + Answers + "2", "show " + Answers + "3"), "interactable=False"));
-				Assert.Contains("LifeLines = [{LifeLine=L5050}]", output);
+				var output = Contest(play);
+				var answer = Regex.Match(play.Do("get QuestionManager.GetCurrentQuestion"), "Answer=(.*?), IsBonus").Groups[1].Value;
+				output += play.Do("tap LifeLineManager.AddLifeLine L5050", "tap LifeLineManager.AddLifeLine LSWAP", "click " + LifeLine);
+				var off = Enumerable.Range(0, 4).Where(i => play.Do("show " + Question + "Answers/Answer" + i).Contains("interactable=False")).ToList();
+				Assert.Equal(2, off.Count);
+				Assert.DoesNotContain(off, i => Shown(play, Question + "Answers/Answer" + i + "/Text") == answer);
+				// the swap now in slot 0 waits for the next question
+				var text = Shown(play, Question + "QuestionText");
+				output += play.Do("click " + LifeLine);
+				Assert.Equal(text, Shown(play, Question + "QuestionText"));
+				Assert.Contains("LifeLines = [{LifeLine=LSWAP}]", play.Do("get LifeLineManager.LifeLines"));
+				Assert.Equal("[{\"LifeLine\":2}]", Stubs.GameSparksBackend.GetPlayerData("alice1").GetString("LifeLines"));
+
+				WaitFor(play, "show " + Question + "QuestionCountText", "\"2/");
+				output += play.Do("click " + LifeLine);
+				var reserve = Regex.Matches(play.Do("get QuestionManager.questionList"), "QuestionText=(.*?), Category=").Cast<Match>().Last().Groups[1].Value;
+				Assert.Equal(reserve, Shown(play, Question + "QuestionText"));
+				Assert.Equal("[]", Stubs.GameSparksBackend.GetPlayerData("alice1").GetString("LifeLines"));
+
+				// a bonus question answered right
+				WaitFor(play, "show " + Question + "QuestionCountText", "\"3/");
+				WaitFor(play, "get QuestionManager.GetCurrentQuestion", "IsBonus=True", 80);
+				answer = Regex.Match(play.Do("get QuestionManager.GetCurrentQuestion"), "Answer=(.*?), IsBonus").Groups[1].Value;
+				var right = Enumerable.Range(0, 4).First(i => Shown(play, Question + "Answers/Answer" + i + "/Text") == answer);
+				output += play.Do("click " + Question + "Answers/Answer" + right, "wait 15");
+				Assert.Matches(@"LifeLines = \[\{LifeLine=(L5050|LSWAP)\}\]", play.Do("get LifeLineManager.LifeLines"));
 				Play.NoExceptions(output);
 			}
 		}
 
-		// Job 18: a panel opens and closes; back pops the history and asks before leaving the app.
+		// Job 18: back pops the history; it asks before leaving the app or a game.
 		[Fact]
 		public void MenusAndBackButton()
 		{
 			using (var play = new Play())
 			{
 				var output = play.Register();
-				Assert.Equal("Game", play.Scene);
-				Assert.Contains("active=True", play.Do("tap PanelManager.ShowPurchasePanel", "show Canvas/PurchasePanel"));
+				output += play.Do("tap PanelManager.ShowStarsPanel", "tap PanelManager.ShowRewardsPanel", "key Escape");
+				Assert.Contains("active=False", play.Do("show Canvas/RewardsPanel"));
+				Assert.Contains("active=True", play.Do("show Canvas/StarsPanel"));
 				output += play.Do("key Escape");
-				Assert.Contains("active=False", play.Do("show Canvas/PurchasePanel"));
-				Assert.Contains("active=True", play.Do("show Canvas/MainMenuPanel"));
-				output += play.Do("key Escape");
+				Assert.Contains("active=False", play.Do("show Canvas/StarsPanel"));
+				Assert.Contains("MainMenuPanel", play.Do("get PanelManager.CurrentPanel"));
+
+				// on the main menu: the exit question, which back leaves up; "no" closes it, "yes" quits
+				output += play.Do("key Escape", "key Escape");
 				Assert.Contains("active=True", play.Do("show Canvas/ExitAppPanel"));
 				output += play.Do("tap PanelManager.HideExitAppPanel");
 				Assert.Contains("active=False", play.Do("show Canvas/ExitAppPanel"));
+				Assert.Contains("Application quit", play.Do("tap GameManager.ExitGame"));
+
+				// in a game: the exit-game question, and "no" goes back to the game
+				output += play.Do("tap GameManager.StartQuickGame", "wait 1", "key Escape", "key Escape");
+				Assert.Contains("active=True", play.Do("show Canvas/ExitGamePanel"));
+				output += play.Do("tap PanelManager.HideExitGamePanel");
+				Assert.Contains("active=False", play.Do("show Canvas/ExitGamePanel"));
+				Assert.Contains("active=True", play.Do("show Canvas/GamePanel"));
 				Play.NoExceptions(output);
 			}
 		}
 
-		// Job 19: a short pause in a question moves its timer on; a long one restarts the scene.
+		// Job 19: a pause at the menu changes nothing; in a question or a lobby the timers move on by
+		// the time away; a pause longer than RestartsAfterOnPause restarts the scene.
 		[Fact]
-		public void PauseMovesTimerOnOrRestarts()
+		public void PauseAndResume()
 		{
 			using (var play = new Play())
 			{
-				var output = play.QuickGame();
+				var output = play.Register();
+				var menu = play.Do("pause 0.5");
+				Assert.DoesNotContain("scene", menu);
+				output += menu + Contest(play);
+
 				var before = Number(play.Do("get QuestionManager.Timer"));
-				output += play.Do("pause 2");
-				var after = Number(play.Do("get QuestionManager.Timer"));
-				Assert.InRange(after - before, 1.9f, 2.5f);
+				output += play.Do("pause 1");
+				Assert.InRange(Number(play.Do("get QuestionManager.Timer")) - before, 0.9f, 1.4f);
+
+				// the lobby after the third question: 2 s away with 1 s left starts question 4 at about 1 s
+				WaitFor(play, "get GameManager.GameState", "= Lobby");
+				output += play.Do("wait " + (Number(play.Do("get GameManager.lobbyTimer")) - 1f).ToString(System.Globalization.CultureInfo.InvariantCulture), "pause 2");
+				Assert.Contains("\"4/", play.Do("show " + Question + "QuestionCountText"));
+				Assert.InRange(Number(play.Do("get QuestionManager.Timer")), 0.8f, 1.5f);
+
 				var restart = play.Do("set GameManager.RestartsAfterOnPause 1", "pause 1.5");
 				Assert.Contains("scene Game", restart);
 				Assert.Contains("active=False", play.Do("show Canvas/GamePanel"));
-				output += restart;
-				Play.NoExceptions(output);
+				Play.NoExceptions(output + restart);
 			}
 		}
 
@@ -86,39 +147,42 @@ namespace Tests
 		{
 			using (var play = new Play())
 			{
-				// status bars light bottom first, then middle
+				// status bars light in turn: bottom, middle, top
 				var output = play.Do("add InternetAnimation", "wait 0.1");
 				Assert.Contains("active=True", play.Do("show InternetAnimation/bottom"));
-				Assert.Contains("active=False", play.Do("show InternetAnimation/top"));
+				Assert.Contains("active=False", play.Do("show InternetAnimation/middle"));
 				output += play.Do("wait 0.25");
 				Assert.Contains("active=True", play.Do("show InternetAnimation/middle"));
+				Assert.Contains("active=False", play.Do("show InternetAnimation/top"));
+				output += play.Do("wait 0.25");
+				Assert.Contains("active=True", play.Do("show InternetAnimation/top"));
 
-				// rings spawn every third of a second; each grows and fades in a second, then its RippleImage goes
+				// a ring every third of a second; each grows and fades out in a second, then its RippleImage goes
 				output += play.Do("add RippleEffect", "wait 1.2");
-				var rings = EngineHost.FindPath("RippleEffect/Panel").transform.childCount;
-				Assert.InRange(rings, 3, 6);
+				var panel = EngineHost.FindPath("RippleEffect/Panel").transform;
+				Assert.InRange(panel.childCount, 3, 6);
 				Assert.DoesNotContain("RippleImage", play.Do("show RippleEffect/Panel/#0"));
-				Assert.Contains("RippleImage", play.Do("show RippleEffect/Panel/#" + (rings - 1)));
+				Assert.True(Kit.Find<Image>(panel.GetChild(0).gameObject).color.a <= 0.05f);
+				var last = panel.GetChild(panel.childCount - 1).gameObject;
+				Assert.Contains("RippleImage", play.Do("show RippleEffect/Panel/#" + (panel.childCount - 1)));
+				Assert.InRange(Kit.Find<Image>(last).color.a, 0.05f, 0.99f);
 
-				// pref values read back, then wiped by Reset
-				PlayerPrefs.SetString("PlayerUsername", "bob");
-				PlayerPrefs.SetInt("PlayerAvatar", 7);
-				output += play.Do("add GetPlayerPrefValue", "set GetPlayerPrefValue.prefstring PlayerUsername", "set GetPlayerPrefValue.prefInt PlayerAvatar");
-				Assert.Contains("= $bob$  $7$", play.Do("tap GetPlayerPrefValue.GetValue", "get GetPlayerPrefValue.val"));
+				// the Game scene's pref reader, then Reset wipes the prefs
+				output += play.Register(avatar: 4);
+				Assert.Contains("= $alice1$  $8$", play.Do("tap GetPlayerPrefValue.GetValue", "get GetPlayerPrefValue.val"));
 				output += play.Do("add Reset");
 				Assert.Contains("= $$  $0$", play.Do("tap GetPlayerPrefValue.GetValue", "get GetPlayerPrefValue.val"));
 
 				// a request calls Success, or Fail when no server answers
-				string result = null;
-				var runner = new GameObject("Requests").AddComponent<GetPlayerPrefValue>();
+				var results = new List<string>();
+				var runner = (MonoBehaviour)Kit.Live(typeof(GameManager));
 				runner.StartCoroutine(RequestManager.StartRequest(new RequestModel("http://game-server.example/category.php",
-					new System.Collections.Generic.Dictionary<string, string> { { "Json", "Json" } }, () => result = "success", () => result = "fail", ParamType.FORM)));
-				output += play.Do("wait 0.2");
-				Assert.Equal("success", result);
+					new Dictionary<string, string> { { "Json", "Json" } }, () => results.Add("success"), () => results.Add("fail"), ParamType.FORM)));
 				runner.StartCoroutine(RequestManager.StartRequest(new RequestModel("http://nowhere.invalid/x.php",
-					new System.Collections.Generic.Dictionary<string, string>(), () => result = "success", () => result = "fail", ParamType.FORM)));
+					new Dictionary<string, string>(), () => results.Add("success"), () => results.Add("fail"), ParamType.FORM)));
 				output += play.Do("wait 0.2");
-				Assert.Equal("fail", result);
+				Assert.Equal(new[] { "success", "fail" }, results);
+				Assert.Contains("active=False", play.Do("show Canvas/LoadingPanel"));
 				Play.NoExceptions(output);
 			}
 		}

@@ -62,8 +62,8 @@ namespace Tests
 
 		public const string Form = "Canvas/ProfilePanel/RegisterPanel/InputPanel/TextInputPanel/";
 
-		/// <summary>Registers a new player through the login scene's form; the Game scene opens.</summary>
-		public string Register(string username = "alice1", string email = "alice@example.com")
+		/// <summary>Registers a new player through the login scene's form (avatar, home venue: list positions); the Game scene opens.</summary>
+		public string Register(string username = "alice1", string email = "alice@example.com", int avatar = 0, int homeVenue = 0)
 		{
 			return Do("wait 3",
 				"tap Loader.LoadRegisterPage",
@@ -73,9 +73,9 @@ namespace Tests
 				"type " + Form + "Email " + email,
 				"type " + Form + "Password secret1",
 				"click " + Form + "HomeVenue/DropDown/ShowMenuButton",
-				"click " + Form + "HomeVenue/DropDown/MenuViewport/Items/#0",
+				"click " + Form + "HomeVenue/DropDown/MenuViewport/Items/#" + homeVenue,
 				"tap AvatarManager.ShowAvatarPanel",
-				"click Canvas/ProfilePanel/AvatarPanel/Scrollable/AvatarItems/#0/AvatarButton",
+				"click Canvas/ProfilePanel/AvatarPanel/Scrollable/AvatarItems/#" + avatar + "/AvatarButton",
 				"tap AvatarManager.SubmitAvatar",
 				"tap RegisterPlayer.SubmitForm",
 				"wait 2");

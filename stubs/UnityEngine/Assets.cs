@@ -9,8 +9,6 @@ namespace UnityEngine
 {
 	public enum TextureFormat
 	{
-		RGB24 = 3,
-		RGBA32 = 4,
 		ARGB32 = 5
 	}
 
@@ -178,11 +176,6 @@ namespace UnityEngine
 		internal static string Normalize(string path)
 		{
 			return path.Replace('\\', '/');
-		}
-
-		public static Object Load(string path)
-		{
-			return Load(path, typeof(GameObject));
 		}
 
 		public static T Load<T>(string path) where T : Object

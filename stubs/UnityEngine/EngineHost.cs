@@ -347,6 +347,16 @@ namespace UnityEngine
 
 		static Object Blank(GameObject parent, string name, Type type)
 		{
+			// A script's field of a script type already on this object or above it is left null, so
+			// that a field of the script's own type does not make blank children without end.
+			if (typeof(MonoBehaviour).IsAssignableFrom(type) && type.Assembly != typeof(EngineHost).Assembly)
+			{
+				for (var t = parent.transform; t != null; t = t.parentTransform)
+				{
+					if (t.gameObject.FindComponent(type) != null)
+						return null;
+				}
+			}
 			var child = parent.transform.children.FirstOrDefault(t => t.name == name) ?? parent.transform.NewChild(name);
 			return type == typeof(GameObject) ? (Object)child.gameObject : child.gameObject.GetComponent(type);
 		}

@@ -168,11 +168,6 @@ namespace UnityEngine
 		{
 			return owner.GetComponentInChildren<T>();
 		}
-
-		public T[] GetComponents<T>()
-		{
-			return owner.GetComponents<T>();
-		}
 	}
 
 	public class Behaviour : Component

@@ -60,11 +60,6 @@ namespace UnityEngine
 			return (T)EngineHost.Instantiate(original);
 		}
 
-		public static Object Instantiate(Object original)
-		{
-			return EngineHost.Instantiate(original);
-		}
-
 		/// <summary>Destroyed at the end of the frame.</summary>
 		public static void Destroy(Object obj)
 		{

@@ -36,11 +36,6 @@ namespace UnityEngine
 		}
 
 		public static float timeScale { get; set; } = 1f;
-
-		public static int frameCount
-		{
-			get { return frames; }
-		}
 	}
 
 	public enum KeyCode
@@ -59,18 +54,13 @@ namespace UnityEngine
 		Mouse0 = 323, Mouse1, Mouse2
 	}
 
-	/// <summary>A key pressed by the host counts for one frame (down and held).</summary>
+	/// <summary>A key or mouse button pressed by the host counts for one frame.</summary>
 	public static class Input
 	{
 		internal static readonly HashSet<KeyCode> pressed = new HashSet<KeyCode>();
 		internal static readonly HashSet<KeyCode> thisFrame = new HashSet<KeyCode>();
 
 		public static bool GetKeyDown(KeyCode key)
-		{
-			return thisFrame.Contains(key);
-		}
-
-		public static bool GetKey(KeyCode key)
 		{
 			return thisFrame.Contains(key);
 		}
@@ -104,13 +94,11 @@ namespace UnityEngine
 
 	public enum RuntimePlatform
 	{
-		OSXEditor = 0,
 		OSXPlayer = 1,
 		WindowsPlayer = 2,
 		WindowsEditor = 7,
 		IPhonePlayer = 8,
-		Android = 11,
-		LinuxPlayer = 13
+		Android = 11
 	}
 
 	public static class Application

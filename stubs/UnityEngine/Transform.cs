@@ -1,17 +1,15 @@
 // Stand-in for the Unity engine: Transform and RectTransform (every transform is a RectTransform); a child asked for by name or index is made blank on first use.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		internal Transform parentTransform;
 		internal readonly List<Transform> children = new List<Transform>();
 
 		public Vector3 localScale = Vector3.one;
-		public Vector3 localPosition;
 
 		internal Transform()
 		{
@@ -123,11 +121,6 @@ namespace UnityEngine
 					return c;
 			}
 			return null;
-		}
-
-		public IEnumerator GetEnumerator()
-		{
-			return new List<Transform>(children).GetEnumerator();
 		}
 	}
 

@@ -1,0 +1,159 @@
+// jobs.md 7 (quick game), 8 (venue contest by code), 9 (venue screen), issue 5's contest not found,
+// issue 3's lobby leaderboard, venue list and venue images: driven through the host's commands.
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Stubs.Server;
+using Xunit;
+
+namespace Tests
+{
+	public class PlayTests
+	{
+		const string Question = "Canvas/GamePanel/QuestionPanel/";
+		const string Categories = "Canvas/WaitPanel/CategoryPanel/ButtonsPanel/ItemsPanel/#";
+		const string Venues = "Canvas/SessionSetupPanel/VenueSelectPanel/VenueDropdown/DropDown";
+
+		static string Text(Play play, string path)
+		{
+			return Regex.Match(play.Do("show " + path), "text=\"(.*)\"").Groups[1].Value;
+		}
+
+		static float Number(string output)
+		{
+			return float.Parse(Regex.Match(output, @"= (-?[0-9.]+)").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>Taps the option that the server's seed holds as the shown question's answer.</summary>
+		static string AnswerRight(Play play)
+		{
+			var answer = WebServers.AnswerTo(Text(play, Question + "QuestionText"));
+			var option = Enumerable.Range(0, 4).Single(i => Text(play, Question + "Answers/Answer" + i + "/Text") == answer);
+			return play.Do("tap QuestionManager.SubmitAnswer " + option);
+		}
+
+		static string FindContest(Play play, string code)
+		{
+			return play.Do("tap PanelManager.ShowStartPanel", "wait 1", "type Canvas/SessionSetupPanel/ContestCode " + code,
+				"tap SessionManager.FindSession", "wait 1");
+		}
+
+		// Job 7: questions one by one with a timer; a right answer scores once by the time left; the
+		// game over shows the score and the new high score. Venue images stay hidden.
+		[Fact]
+		public void QuickGameScoresRightAnswerOnceThenNewHighScore()
+		{
+			using (var play = new Play())
+			{
+				var output = play.QuickGame();
+				Assert.Equal("1/10", Text(play, Question + "QuestionCountText"));
+				Assert.Contains("active=False", play.Do("show Canvas/GamePanel/InGameBanner"));
+				var score = 20 + (int)(17f - Number(play.Do("get QuestionManager.Timer"))) * 3;
+				output += AnswerRight(play) + play.Do("wait 1");
+				Assert.Contains("Score = " + score + "\n", play.Do("get StatsManager.Score"));
+				output += play.Do("wait 2");
+				Assert.Equal("2/10", Text(play, Question + "QuestionCountText"));
+				// the timer bar fills over 15 s; at 17 s the next question comes
+				output += play.Do("wait 8");
+				Assert.InRange(Number(play.Do("show " + Question + "QuestionTimer").Replace("value=", "= ")), 55f, 80f);
+				Assert.Equal("2/10", Text(play, Question + "QuestionCountText"));
+				output += play.Do("wait 10");
+				Assert.Equal("3/10", Text(play, Question + "QuestionCountText"));
+				output += play.Do("wait 150");
+				Assert.Equal("Score: " + score, Text(play, "Canvas/GameoverPanel/SinglePlayerGameOver/SPScoreText"));
+				Assert.Equal("You just set a new high score!", Text(play, "Canvas/GameoverPanel/SinglePlayerGameOver/HighestText"));
+				Assert.Equal("1 correct answer", Text(play, "Canvas/GameoverPanel/SinglePlayerGameOver/AnsweredText"));
+				Play.NoExceptions(output);
+			}
+		}
+
+		// Job 8: a contest found by its code; two category votes sent and the third refused; voting
+		// closes and the questions start when the 30 s countdown ends; after the third question a
+		// lobby with the session leaderboard; game over; stars and XP awarded.
+		[Fact]
+		public void VenueContestByCodeToStarsAndXp()
+		{
+			using (var play = new Play())
+			{
+				var output = play.Register() + FindContest(play, "1234");
+				Assert.Contains("= 1234-0", play.Do("get SessionManager.SessionId"));
+				Assert.Equal("Trivia Starts In", Text(play, "Canvas/WaitPanel/TimerPanel/WaitText"));
+				output += play.Do("click " + Categories + "0", "click " + Categories + "2");
+				Assert.Contains("can't click", play.Do("click " + Categories + "3"));
+				Assert.Contains("\"votes\":{\"alice1\":[\"History\",\"Sport\"]}", File.ReadAllText(WebServers.StatePath));
+
+				output += play.Do("wait 26");
+				Assert.Equal("Voting is now closed!", Text(play, "Canvas/WaitPanel/CategoryPanel/CatText"));
+				Assert.Contains("active=False", play.Do("show Canvas/GamePanel"));
+				output += play.Do("wait 4");
+				Assert.Equal("1/9", Text(play, Question + "QuestionCountText"));
+				Assert.Contains("sprite=http://venue.example/images/venue/venue101.png", play.Do("show Canvas/GamePanel/InGameBanner"));
+				output += AnswerRight(play);
+
+				// questions 1-3 end at 81 s: the lobby shows the session's board with the player's row
+				output += play.Do("wait 57");
+				var score = Regex.Match(play.Do("get StatsManager.Score"), @"= (\d+)").Groups[1].Value;
+				Assert.NotEqual("0", score);
+				var lobby = play.Do("get GameManager.GameState", "screen");
+				Assert.Contains("= Lobby", lobby);
+				Assert.Contains("SessionLBPanel/LeaderboardPanel/ItemsPanel/GlobalLBRow(Clone)/Name: alice1", lobby);
+				Assert.Contains("SessionLBPanel/PlayerInfoPanel/Score: " + score, lobby);
+
+				// nine questions and two lobbies end at 213 s
+				output += play.Do("wait 135");
+				Assert.Contains("= GameOver", play.Do("get GameManager.GameState"));
+				Assert.Contains("active=True", play.Do("show Canvas/GameoverPanel/SessionLBPanel"));
+				output += play.Do("tap PanelManager.ShowAdPanel true", "tap GameManager.GetAdPreference false", "wait 2");
+				Assert.Equal("+30", Text(play, "Canvas/XPPanel/EndGameRewardXPText"));
+				Assert.Equal("+1", Text(play, "Canvas/XPPanel/StarText"));
+				Assert.Equal("1", Text(play, "Canvas/MainMenuPanel/StarsText"));
+				Assert.Contains("= 30", play.Do("get StatsManager.ExperiencePoints"));
+				Assert.Contains("\"venueId\":\"101\",\"total\":1", File.ReadAllText(WebServers.StatePath));
+				// the server's clock ran with the game's: 230 s on, the code finds the contest's next round
+				output += FindContest(play, "1234");
+				Assert.Contains("= 1234-1", play.Do("get SessionManager.SessionId"));
+				Play.NoExceptions(output);
+			}
+		}
+
+		// Job 9 without a beacon venue: no contest is looked up; the venue screen lists the fetched
+		// venues with the home venue chosen at registration selected.
+		[Fact]
+		public void VenueScreenListsVenuesWithHomeVenueSelected()
+		{
+			using (var play = new Play())
+			{
+				var output = play.Register(homeVenue: 1) + play.Do("tap PanelManager.ShowStartPanel", "wait 1");
+				Assert.Contains("= null", play.Do("get LocationManager.activeVenue"));
+				Assert.Contains("active=False", play.Do("show Canvas/WaitPanel"));
+				Assert.Contains("active=True", play.Do("show Canvas/SessionSetupPanel/VenueSelectPanel"));
+				Assert.Contains("active=False", play.Do("show Canvas/SessionSetupPanel/VenueWaitPanel"));
+				var names = Enumerable.Range(0, 3).Select(i => Text(play, Venues + "/MenuViewport/Items/#" + i + "/Value"));
+				Assert.Equal(new[] { "The Red Lion", "Harbour Bar", "Quiz Cellar" }, names);
+				Assert.Equal("Harbour Bar", Text(play, Venues));
+				Assert.Equal("Select Venue", Text(play, Venues + "/Placeholder"));
+				Assert.Contains("-> True", play.Do("tap VenueManager.IsVenueValid"));
+				Play.NoExceptions(output);
+			}
+		}
+
+		// Issue 5: a code that is not a contest's shows "Unable to find a contest"; a code of the wrong
+		// form looks nothing up.
+		[Fact]
+		public void ContestNotFound()
+		{
+			using (var play = new Play())
+			{
+				var output = play.Register() + FindContest(play, "12");
+				Assert.Contains("active=False", play.Do("show Canvas/WaitPanel"));
+				Assert.Contains("active=True", play.Do("show Canvas/SessionSetupPanel"));
+				output += play.Do("type Canvas/SessionSetupPanel/ContestCode 9999", "tap SessionManager.FindSession", "wait 1");
+				Assert.Equal("Unable to find a contest", Text(play, "Canvas/WaitPanel/TimerPanel/WaitText"));
+				Assert.Contains("active=True", play.Do("show Canvas/WaitPanel/SessionNotFound"));
+				Assert.Contains("active=False", play.Do("show Canvas/WaitPanel/SessionFound"));
+				Assert.DoesNotContain("9999", File.ReadAllText(WebServers.StatePath));
+				Play.NoExceptions(output);
+			}
+		}
+	}
+}
