@@ -1,6 +1,5 @@
 // jobs.md 1, 2, 6, 14, 16 (accounts on the GameSparks stand-in), and the taken-username,
 // used-e-mail and wrong-password paths of issue 4: one short test each, driven through the host.
-using System.Linq;
 using System.Text.RegularExpressions;
 using Stubs;
 using UnityEngine;
@@ -19,19 +18,6 @@ namespace Tests
 		{
 			play.Do("add Reset");
 			return play.Restart();
-		}
-
-		/// <summary>Answers each question of a quick game right, until game over.</summary>
-		static string AnswerRight(Play play)
-		{
-			var output = play.Do("tap GameManager.StartQuickGame", "wait 1");
-			for (int i = 0; i < 20 && !play.Do("get GameManager.GameState").Contains("GameOver"); i++)
-			{
-				var q = Regex.Match(play.Do("get QuestionManager.GetCurrentQuestion"), @"Options=\[(.*?)\], Answer=(.*?), IsBonus=");
-				var index = q.Groups[1].Value.Split(", ").ToList().IndexOf(q.Groups[2].Value);
-				output += play.Do("tap QuestionManager.SubmitAnswer " + index, "wait 3");
-			}
-			return output;
 		}
 
 		// Job 1: bad fields are refused; a good form makes the account and opens Game with the
@@ -181,7 +167,7 @@ namespace Tests
 			using (var first = new Play())
 			{
 				var output = first.Register("alice1", "alice@example.com");
-				output += AnswerRight(first);
+				output += first.QuickGameRight();
 				using (var play = SecondPlayer(first))
 				{
 					output += play.Register("bobby1", "bob@example.com");

@@ -14,12 +14,6 @@ namespace Tests
 		const string Question = "Canvas/GamePanel/QuestionPanel/";
 		const string LifeLine = "Canvas/GamePanel/LifeLines/LifeLine0";
 
-		static float Number(string output)
-		{
-			var m = Regex.Matches(output, @"= (-?[0-9.]+)").Cast<Match>().Last();
-			return float.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
-		}
-
 		/// <summary>Lets game time pass in half seconds until the command prints that text.</summary>
 		static void WaitFor(Play play, string command, string text, float seconds = 60f)
 		{
@@ -39,11 +33,6 @@ namespace Tests
 			return output;
 		}
 
-		static string Shown(Play play, string path)
-		{
-			return Regex.Match(play.Do("show " + path), "text=\"(.*)\"").Groups[1].Value;
-		}
-
 		// Job 10: 50/50 disables two wrong answers; one lifeline per question; swap shows the reserve
 		// question; each use is saved; a right bonus answer gives one.
 		[Fact]
@@ -56,25 +45,25 @@ namespace Tests
 				output += play.Do("tap LifeLineManager.AddLifeLine L5050", "tap LifeLineManager.AddLifeLine LSWAP", "click " + LifeLine);
 				var off = Enumerable.Range(0, 4).Where(i => play.Do("show " + Question + "Answers/Answer" + i).Contains("interactable=False")).ToList();
 				Assert.Equal(2, off.Count);
-				Assert.DoesNotContain(off, i => Shown(play, Question + "Answers/Answer" + i + "/Text") == answer);
+				Assert.DoesNotContain(off, i => play.Shown(Question + "Answers/Answer" + i + "/Text") == answer);
 				// the swap now in slot 0 waits for the next question
-				var text = Shown(play, Question + "QuestionText");
+				var text = play.Shown(Question + "QuestionText");
 				output += play.Do("click " + LifeLine);
-				Assert.Equal(text, Shown(play, Question + "QuestionText"));
+				Assert.Equal(text, play.Shown(Question + "QuestionText"));
 				Assert.Contains("LifeLines = [{LifeLine=LSWAP}]", play.Do("get LifeLineManager.LifeLines"));
 				Assert.Equal("[{\"LifeLine\":2}]", Stubs.GameSparksBackend.GetPlayerData("alice1").GetString("LifeLines"));
 
 				WaitFor(play, "show " + Question + "QuestionCountText", "\"2/");
 				output += play.Do("click " + LifeLine);
 				var reserve = Regex.Matches(play.Do("get QuestionManager.questionList"), "QuestionText=(.*?), Category=").Cast<Match>().Last().Groups[1].Value;
-				Assert.Equal(reserve, Shown(play, Question + "QuestionText"));
+				Assert.Equal(reserve, play.Shown(Question + "QuestionText"));
 				Assert.Equal("[]", Stubs.GameSparksBackend.GetPlayerData("alice1").GetString("LifeLines"));
 
 				// a bonus question answered right
 				WaitFor(play, "show " + Question + "QuestionCountText", "\"3/");
 				WaitFor(play, "get QuestionManager.GetCurrentQuestion", "IsBonus=True", 80);
 				answer = Regex.Match(play.Do("get QuestionManager.GetCurrentQuestion"), "Answer=(.*?), IsBonus").Groups[1].Value;
-				var right = Enumerable.Range(0, 4).First(i => Shown(play, Question + "Answers/Answer" + i + "/Text") == answer);
+				var right = Enumerable.Range(0, 4).First(i => play.Shown(Question + "Answers/Answer" + i + "/Text") == answer);
 				output += play.Do("click " + Question + "Answers/Answer" + right, "wait 15");
 				Assert.Matches(@"LifeLines = \[\{LifeLine=(L5050|LSWAP)\}\]", play.Do("get LifeLineManager.LifeLines"));
 				Play.NoExceptions(output);
@@ -124,15 +113,15 @@ namespace Tests
 				Assert.DoesNotContain("scene", menu);
 				output += menu + Contest(play);
 
-				var before = Number(play.Do("get QuestionManager.Timer"));
+				var before = Play.Number(play.Do("get QuestionManager.Timer"));
 				output += play.Do("pause 1");
-				Assert.InRange(Number(play.Do("get QuestionManager.Timer")) - before, 0.9f, 1.4f);
+				Assert.InRange(Play.Number(play.Do("get QuestionManager.Timer")) - before, 0.9f, 1.4f);
 
 				// the lobby after the third question: 2 s away with 1 s left starts question 4 at about 1 s
 				WaitFor(play, "get GameManager.GameState", "= Lobby");
-				output += play.Do("wait " + (Number(play.Do("get GameManager.lobbyTimer")) - 1f).ToString(System.Globalization.CultureInfo.InvariantCulture), "pause 2");
+				output += play.Do("wait " + (Play.Number(play.Do("get GameManager.lobbyTimer")) - 1f).ToString(System.Globalization.CultureInfo.InvariantCulture), "pause 2");
 				Assert.Contains("\"4/", play.Do("show " + Question + "QuestionCountText"));
-				Assert.InRange(Number(play.Do("get QuestionManager.Timer")), 0.8f, 1.5f);
+				Assert.InRange(Play.Number(play.Do("get QuestionManager.Timer")), 0.8f, 1.5f);
 
 				var restart = play.Do("set GameManager.RestartsAfterOnPause 1", "pause 1.5");
 				Assert.Contains("scene Game", restart);

@@ -4,7 +4,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Host;
+using Stubs.Server;
 using UnityEngine;
 using Xunit;
 
@@ -85,6 +87,38 @@ namespace Tests
 		public string QuickGame()
 		{
 			return Register() + Do("tap GameManager.StartQuickGame", "wait 1");
+		}
+
+		const string Question = "Canvas/GamePanel/QuestionPanel/";
+
+		/// <summary>The text="..." that `show path` prints for that object.</summary>
+		public string Shown(string path)
+		{
+			return Regex.Match(Do("show " + path), "text=\"(.*)\"").Groups[1].Value;
+		}
+
+		/// <summary>Taps the option that the server's seed holds as the shown question's answer.</summary>
+		public string AnswerRight()
+		{
+			var answer = WebServers.AnswerTo(Shown(Question + "QuestionText"));
+			var option = Enumerable.Range(0, 4).Single(i => Shown(Question + "Answers/Answer" + i + "/Text") == answer);
+			return Do("tap QuestionManager.SubmitAnswer " + option);
+		}
+
+		/// <summary>Starts a quick game and answers each question right, until game over.</summary>
+		public string QuickGameRight()
+		{
+			var output = Do("tap GameManager.StartQuickGame", "wait 1");
+			for (int i = 0; i < 20 && !Do("get GameManager.GameState").Contains("GameOver"); i++)
+				output += AnswerRight() + Do("wait 3");
+			return output;
+		}
+
+		/// <summary>The number a `get` (or "= "-style) line printed; the last one when there are several.</summary>
+		public static float Number(string output)
+		{
+			var m = Regex.Matches(output, @"= (-?[0-9.]+)").Cast<Match>().Last();
+			return float.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		public static void NoExceptions(string output)

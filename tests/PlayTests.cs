@@ -14,24 +14,6 @@ namespace Tests
 		const string Categories = "Canvas/WaitPanel/CategoryPanel/ButtonsPanel/ItemsPanel/#";
 		const string Venues = "Canvas/SessionSetupPanel/VenueSelectPanel/VenueDropdown/DropDown";
 
-		static string Text(Play play, string path)
-		{
-			return Regex.Match(play.Do("show " + path), "text=\"(.*)\"").Groups[1].Value;
-		}
-
-		static float Number(string output)
-		{
-			return float.Parse(Regex.Match(output, @"= (-?[0-9.]+)").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
-		}
-
-		/// <summary>Taps the option that the server's seed holds as the shown question's answer.</summary>
-		static string AnswerRight(Play play)
-		{
-			var answer = WebServers.AnswerTo(Text(play, Question + "QuestionText"));
-			var option = Enumerable.Range(0, 4).Single(i => Text(play, Question + "Answers/Answer" + i + "/Text") == answer);
-			return play.Do("tap QuestionManager.SubmitAnswer " + option);
-		}
-
 		static string FindContest(Play play, string code)
 		{
 			return play.Do("tap PanelManager.ShowStartPanel", "wait 1", "type Canvas/SessionSetupPanel/ContestCode " + code,
@@ -46,23 +28,23 @@ namespace Tests
 			using (var play = new Play())
 			{
 				var output = play.QuickGame();
-				Assert.Equal("1/10", Text(play, Question + "QuestionCountText"));
+				Assert.Equal("1/10", play.Shown(Question + "QuestionCountText"));
 				Assert.Contains("active=False", play.Do("show Canvas/GamePanel/InGameBanner"));
-				var score = 20 + (int)(17f - Number(play.Do("get QuestionManager.Timer"))) * 3;
-				output += AnswerRight(play) + play.Do("wait 1");
+				var score = 20 + (int)(17f - Play.Number(play.Do("get QuestionManager.Timer"))) * 3;
+				output += play.AnswerRight() + play.Do("wait 1");
 				Assert.Contains("Score = " + score + "\n", play.Do("get StatsManager.Score"));
 				output += play.Do("wait 2");
-				Assert.Equal("2/10", Text(play, Question + "QuestionCountText"));
+				Assert.Equal("2/10", play.Shown(Question + "QuestionCountText"));
 				// the timer bar fills over 15 s; at 17 s the next question comes
 				output += play.Do("wait 8");
-				Assert.InRange(Number(play.Do("show " + Question + "QuestionTimer").Replace("value=", "= ")), 55f, 80f);
-				Assert.Equal("2/10", Text(play, Question + "QuestionCountText"));
+				Assert.InRange(Play.Number(play.Do("show " + Question + "QuestionTimer").Replace("value=", "= ")), 55f, 80f);
+				Assert.Equal("2/10", play.Shown(Question + "QuestionCountText"));
 				output += play.Do("wait 10");
-				Assert.Equal("3/10", Text(play, Question + "QuestionCountText"));
+				Assert.Equal("3/10", play.Shown(Question + "QuestionCountText"));
 				output += play.Do("wait 150");
-				Assert.Equal("Score: " + score, Text(play, "Canvas/GameoverPanel/SinglePlayerGameOver/SPScoreText"));
-				Assert.Equal("You just set a new high score!", Text(play, "Canvas/GameoverPanel/SinglePlayerGameOver/HighestText"));
-				Assert.Equal("1 correct answer", Text(play, "Canvas/GameoverPanel/SinglePlayerGameOver/AnsweredText"));
+				Assert.Equal("Score: " + score, play.Shown("Canvas/GameoverPanel/SinglePlayerGameOver/SPScoreText"));
+				Assert.Equal("You just set a new high score!", play.Shown("Canvas/GameoverPanel/SinglePlayerGameOver/HighestText"));
+				Assert.Equal("1 correct answer", play.Shown("Canvas/GameoverPanel/SinglePlayerGameOver/AnsweredText"));
 				Play.NoExceptions(output);
 			}
 		}
@@ -77,18 +59,18 @@ namespace Tests
 			{
 				var output = play.Register() + FindContest(play, "1234");
 				Assert.Contains("= 1234-0", play.Do("get SessionManager.SessionId"));
-				Assert.Equal("Trivia Starts In", Text(play, "Canvas/WaitPanel/TimerPanel/WaitText"));
+				Assert.Equal("Trivia Starts In", play.Shown("Canvas/WaitPanel/TimerPanel/WaitText"));
 				output += play.Do("click " + Categories + "0", "click " + Categories + "2");
 				Assert.Contains("can't click", play.Do("click " + Categories + "3"));
 				Assert.Contains("\"votes\":{\"alice1\":[\"History\",\"Sport\"]}", File.ReadAllText(WebServers.StatePath));
 
 				output += play.Do("wait 26");
-				Assert.Equal("Voting is now closed!", Text(play, "Canvas/WaitPanel/CategoryPanel/CatText"));
+				Assert.Equal("Voting is now closed!", play.Shown("Canvas/WaitPanel/CategoryPanel/CatText"));
 				Assert.Contains("active=False", play.Do("show Canvas/GamePanel"));
 				output += play.Do("wait 4");
-				Assert.Equal("1/9", Text(play, Question + "QuestionCountText"));
+				Assert.Equal("1/9", play.Shown(Question + "QuestionCountText"));
 				Assert.Contains("sprite=http://venue.example/images/venue/venue101.png", play.Do("show Canvas/GamePanel/InGameBanner"));
-				output += AnswerRight(play);
+				output += play.AnswerRight();
 
 				// questions 1-3 end at 81 s: the lobby shows the session's board with the player's row
 				output += play.Do("wait 57");
@@ -104,9 +86,9 @@ namespace Tests
 				Assert.Contains("= GameOver", play.Do("get GameManager.GameState"));
 				Assert.Contains("active=True", play.Do("show Canvas/GameoverPanel/SessionLBPanel"));
 				output += play.Do("tap PanelManager.ShowAdPanel true", "tap GameManager.GetAdPreference false", "wait 2");
-				Assert.Equal("+30", Text(play, "Canvas/XPPanel/EndGameRewardXPText"));
-				Assert.Equal("+1", Text(play, "Canvas/XPPanel/StarText"));
-				Assert.Equal("1", Text(play, "Canvas/MainMenuPanel/StarsText"));
+				Assert.Equal("+30", play.Shown("Canvas/XPPanel/EndGameRewardXPText"));
+				Assert.Equal("+1", play.Shown("Canvas/XPPanel/StarText"));
+				Assert.Equal("1", play.Shown("Canvas/MainMenuPanel/StarsText"));
 				Assert.Contains("= 30", play.Do("get StatsManager.ExperiencePoints"));
 				Assert.Contains("\"venueId\":\"101\",\"total\":1", File.ReadAllText(WebServers.StatePath));
 				// the server's clock ran with the game's: 230 s on, the code finds the contest's next round
@@ -128,10 +110,10 @@ namespace Tests
 				Assert.Contains("active=False", play.Do("show Canvas/WaitPanel"));
 				Assert.Contains("active=True", play.Do("show Canvas/SessionSetupPanel/VenueSelectPanel"));
 				Assert.Contains("active=False", play.Do("show Canvas/SessionSetupPanel/VenueWaitPanel"));
-				var names = Enumerable.Range(0, 3).Select(i => Text(play, Venues + "/MenuViewport/Items/#" + i + "/Value"));
+				var names = Enumerable.Range(0, 3).Select(i => play.Shown(Venues + "/MenuViewport/Items/#" + i + "/Value"));
 				Assert.Equal(new[] { "The Red Lion", "Harbour Bar", "Quiz Cellar" }, names);
-				Assert.Equal("Harbour Bar", Text(play, Venues));
-				Assert.Equal("Select Venue", Text(play, Venues + "/Placeholder"));
+				Assert.Equal("Harbour Bar", play.Shown(Venues));
+				Assert.Equal("Select Venue", play.Shown(Venues + "/Placeholder"));
 				Assert.Contains("-> True", play.Do("tap VenueManager.IsVenueValid"));
 				Play.NoExceptions(output);
 			}
@@ -148,7 +130,7 @@ namespace Tests
 				Assert.Contains("active=False", play.Do("show Canvas/WaitPanel"));
 				Assert.Contains("active=True", play.Do("show Canvas/SessionSetupPanel"));
 				output += play.Do("type Canvas/SessionSetupPanel/ContestCode 9999", "tap SessionManager.FindSession", "wait 1");
-				Assert.Equal("Unable to find a contest", Text(play, "Canvas/WaitPanel/TimerPanel/WaitText"));
+				Assert.Equal("Unable to find a contest", play.Shown("Canvas/WaitPanel/TimerPanel/WaitText"));
 				Assert.Contains("active=True", play.Do("show Canvas/WaitPanel/SessionNotFound"));
 				Assert.Contains("active=False", play.Do("show Canvas/WaitPanel/SessionFound"));
 				Assert.DoesNotContain("9999", File.ReadAllText(WebServers.StatePath));

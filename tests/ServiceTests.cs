@@ -13,23 +13,6 @@ namespace Tests
 		const string Rows = "Canvas/PurchasePanel/ProductPanel/ProductItems/#";
 		const string AdMessage = "Canvas/BonusAdPanel/OuterPanel/InnerPanel/Message";
 
-		/// <summary>Taps the option on screen that is the current question's right answer.</summary>
-		static string AnswerRight(Play play)
-		{
-			var answer = Regex.Match(play.Do("get QuestionManager.currentRightAnswer"), @"= (.*)\n").Groups[1].Value;
-			var option = Regex.Matches(play.Do("screen"), @"Answers/Answer(\d)/Text: (.*)\n").Cast<Match>().First(m => m.Groups[2].Value == answer);
-			return play.Do("tap QuestionManager.SubmitAnswer " + option.Groups[1].Value);
-		}
-
-		/// <summary>A quick game with every answer right, up to its game over.</summary>
-		static string PlayQuickGameRight(Play play)
-		{
-			var output = play.Do("tap GameManager.StartQuickGame", "wait 1");
-			while (!play.Do("get GameManager.GameState").Contains("GameOver"))
-				output += AnswerRight(play) + play.Do("wait 3");
-			return output;
-		}
-
 		// Job 11: game over adds the game's XP (1 a right answer in a quick game) with the level
 		// badge; a watched ad adds 30 more, shown on the reward screen.
 		[Fact]
@@ -37,7 +20,7 @@ namespace Tests
 		{
 			using (var play = new Play())
 			{
-				var output = play.Register() + PlayQuickGameRight(play);
+				var output = play.Register() + play.QuickGameRight();
 				output += play.Do("tap PanelManager.ShowAdPanel true", "wait 2");
 				Assert.Contains("text=\"<b>10 XP Earned</b>", play.Do("show " + AdMessage));
 				Assert.Contains("= 10", play.Do("get StatsManager.ExperiencePoints"));
@@ -67,7 +50,7 @@ namespace Tests
 				output += play.Do("tap GameManager.GetAdPreference true", "wait 1");
 				Assert.Contains("= 30", play.Do("get StatsManager.ExperiencePoints"));
 				Assert.Contains("active=False", play.Do("show Canvas/XPPanel"));
-				output += PlayQuickGameRight(play) + play.Do("tap PanelManager.ShowAdPanelAgain true", "wait 1");
+				output += play.QuickGameRight() + play.Do("tap PanelManager.ShowAdPanelAgain true", "wait 1");
 				Assert.Contains("active=False", play.Do("show Canvas/BonusAdPanel"));
 				Assert.Contains("Canvas/XPPanel/AdBonusText: +30", play.Do("screen"));
 				Assert.Equal(1, UnityEngine.Advertisements.Advertisement.Shown);
@@ -116,7 +99,7 @@ namespace Tests
 				Assert.Matches("XPBoostTimerText: active=True text=\"(29:[0-5]?[0-9]|30:0)\"", menu);
 				Assert.Contains("XPBoostMultiplierText: active=True text=\"x2\"", menu);
 				Assert.Contains("\"XPBoostEndTime\":", play.Do("get GamesparksManager.GSProfile"));
-				output += PlayQuickGameRight(play) + play.Do("tap PanelManager.ShowAdPanel true", "wait 2");
+				output += play.QuickGameRight() + play.Do("tap PanelManager.ShowAdPanel true", "wait 2");
 				Assert.Contains("text=\"<b>20 XP Earned</b>", play.Do("show " + AdMessage));
 				Assert.Contains("= 20", play.Do("get StatsManager.ExperiencePoints"));
 				Play.NoExceptions(output);
@@ -132,7 +115,7 @@ namespace Tests
 			{
 				var output = play.Register() + play.Do("tap PanelManager.ShowStartPanel", "wait 1",
 					"type Canvas/SessionSetupPanel/ContestCode 1234", "tap SessionManager.FindSession", "wait 31");
-				output += AnswerRight(play) + play.Do("wait 15");
+				output += play.AnswerRight() + play.Do("wait 15");
 				var score = Regex.Match(play.Do("get StatsManager.Score"), @"= (\d+)").Groups[1].Value;
 				Assert.NotEqual("0", score);
 				output += play.Do("tap GameManager.ShareScreenshot", "wait 0.1");
@@ -149,7 +132,7 @@ namespace Tests
 		{
 			using (var play = new Play())
 			{
-				var output = play.Register() + PlayQuickGameRight(play);
+				var output = play.Register() + play.QuickGameRight();
 				foreach (var id in new[] { "GOOD_START", "50_POINTS", "100_POINTS", "250_POINTS", "PLAYED_ONCE" })
 					Assert.Single(Regex.Matches(output, "achievement unlocked: ACHIEVEMENT_ID_" + id + "\n"));
 				var list = play.Do("tap PanelManager.ShowAchievementUI");
