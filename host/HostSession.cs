@@ -284,6 +284,9 @@ namespace Host
 			SplitMember(rest.Substring(0, space), out typeName, out member);
 			var text = rest.Substring(space + 1).Trim();
 			var type = ComponentType(typeName);
+			// An inspector edit: only a scene component's members (the store's paid switch is the tests' alone).
+			if (!typeof(Component).IsAssignableFrom(type))
+				throw new ArgumentException(typeName + " is not a component");
 			const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy;
 			var field = type.GetField(member, flags);
 			var prop = field == null ? type.GetProperty(member, flags) : null;

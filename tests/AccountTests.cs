@@ -128,8 +128,8 @@ namespace Tests
 			using (var first = new Play())
 			{
 				var output = first.Register("alice1", "alice@example.com", 3);
-				// the bonus ad's 30 XP (after the XP panel's own 1.5 s count) and two lifelines
-				output += first.Do("tap PanelManager.ShowAdPanel false", "wait 2", "tap GameManager.GetAdPreference true", "wait 1",
+				// the bonus ad's 30 XP (the ad plays 5 s) and two lifelines
+				output += first.Do("tap PanelManager.ShowAdPanel false", "tap GameManager.GetAdPreference true", "wait 6",
 					"tap LifeLineManager.AddLifeLine L5050", "tap LifeLineManager.AddLifeLine LSWAP");
 				var saved = GameSparksBackend.GetPlayerData("alice1");
 				Assert.Equal(30, saved.GetInt("PlayerXP"));

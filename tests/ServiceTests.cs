@@ -21,14 +21,14 @@ namespace Tests
 			using (var play = new Play())
 			{
 				var output = play.Register() + play.QuickGameRight();
-				output += play.Do("tap PanelManager.ShowAdPanel true", "wait 2");
+				output += play.Do("tap PanelManager.ShowAdPanel true");
 				Assert.Contains("text=\"<b>10 XP Earned</b>", play.Do("show " + AdMessage));
-				Assert.Contains("= 10", play.Do("get StatsManager.ExperiencePoints"));
-				Assert.Contains("sprite=Badges/0", play.Do("show Canvas/BonusAdPanel/OuterPanel/InnerPanel/Badge"));
-				Assert.Contains("sprite=Badges/0", play.Do("show Canvas/MainMenuPanel/LevelImage"));
-				output += play.Do("tap GameManager.GetAdPreference true", "wait 1");
+				// the ad, tapped at once, ends after the panel's 1.5 s XP count, which keeps its 30 XP
+				output += play.Do("tap GameManager.GetAdPreference true", "wait 6");
 				Assert.Contains("ad: played to its end", output);
 				Assert.Contains("= 40", play.Do("get StatsManager.ExperiencePoints"));
+				Assert.Contains("sprite=Badges/0", play.Do("show Canvas/BonusAdPanel/OuterPanel/InnerPanel/Badge"));
+				Assert.Contains("sprite=Badges/0", play.Do("show Canvas/MainMenuPanel/LevelImage"));
 				Assert.Contains("active=False", play.Do("show Canvas/BonusAdPanel"));
 				var screen = play.Do("show Canvas/XPPanel", "screen");
 				Assert.Contains("Canvas/XPPanel: active=True", screen);
@@ -45,9 +45,9 @@ namespace Tests
 		{
 			using (var play = new Play())
 			{
-				var output = play.Register() + play.Do("tap PanelManager.ShowAdPanel false", "wait 2");
+				var output = play.Register() + play.Do("tap PanelManager.ShowAdPanel false");
 				Assert.Contains("text=\"<b>Current XP : 0</b>", play.Do("show " + AdMessage));
-				output += play.Do("tap GameManager.GetAdPreference true", "wait 1");
+				output += play.Do("tap GameManager.GetAdPreference true", "wait 6");
 				Assert.Contains("= 30", play.Do("get StatsManager.ExperiencePoints"));
 				Assert.Contains("active=False", play.Do("show Canvas/XPPanel"));
 				output += play.QuickGameRight() + play.Do("tap PanelManager.ShowAdPanelAgain true", "wait 1");
