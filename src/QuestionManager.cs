@@ -531,11 +531,12 @@ public class QuestionManager : Singleton<QuestionManager>
 			var type = GameManager.GameMode;
 
 			// Venue answers are only locked here and marked later by CheckAnswer; single-player
-			// answers are marked and scored at once.
+			// answers are marked and scored at once, and the pending CheckAnswer is dropped.
 			if (type == GameMode.Venue ) {
 				AnswerTimer = Timer;
 				Buttons [optionIndex].GetComponent<Image>().sprite = LockedImage;
 			} else {
+					CancelInvoke("CheckAnswer");
 					if (SinglePlayerCheckAnswer(optionIndex))
 					{
 						Debug.Log("singleplayerchekanswer");

@@ -1,5 +1,6 @@
 // jobs.md 7 (quick game), 8 (venue contest by code), 9 (venue screen), issue 5's contest not found,
-// issue 3's lobby leaderboard, venue list and venue images: driven through the host's commands.
+// issue 3's lobby leaderboard, venue list and venue images, issue 10's late answer and venue screen:
+// driven through the host's commands.
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -20,8 +21,8 @@ namespace Tests
 				"tap SessionManager.FindSession", "wait 1");
 		}
 
-		// Job 7: questions one by one with a timer; a right answer scores once by the time left; the
-		// game over shows the score and the new high score. Venue images stay hidden.
+		// Job 7: questions one by one with a timer; a right answer scores once by the time left, even
+		// late; the game over shows the score and the new high score. Venue images stay hidden.
 		[Fact]
 		public void QuickGameScoresRightAnswerOnceThenNewHighScore()
 		{
@@ -41,10 +42,16 @@ namespace Tests
 				Assert.Equal("2/10", play.Shown(Question + "QuestionCountText"));
 				output += play.Do("wait 10");
 				Assert.Equal("3/10", play.Shown(Question + "QuestionCountText"));
+				// issue 10: a right answer in the 2 s before the 15 s mark scores once, not again at 15 s
+				var timer = Play.Number(play.Do("get QuestionManager.Timer"));
+				output += play.Do("wait " + (13.9f - timer).ToString(System.Globalization.CultureInfo.InvariantCulture));
+				score += 20 + (int)(17f - Play.Number(play.Do("get QuestionManager.Timer"))) * 3;
+				output += play.AnswerRight() + play.Do("wait 1.5");
+				Assert.Contains("Score = " + score + "\n", play.Do("get StatsManager.Score"));
 				output += play.Do("wait 150");
 				Assert.Equal("Score: " + score, play.Shown("Canvas/GameoverPanel/SinglePlayerGameOver/SPScoreText"));
 				Assert.Equal("You just set a new high score!", play.Shown("Canvas/GameoverPanel/SinglePlayerGameOver/HighestText"));
-				Assert.Equal("1 correct answer", play.Shown("Canvas/GameoverPanel/SinglePlayerGameOver/AnsweredText"));
+				Assert.Equal("2 correct answers", play.Shown("Canvas/GameoverPanel/SinglePlayerGameOver/AnsweredText"));
 				Play.NoExceptions(output);
 			}
 		}
