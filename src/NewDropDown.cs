@@ -87,11 +87,11 @@ public class NewDropDown : MonoBehaviour {
 	#region Core functions
 
     /// <summary>
-    /// Items are appended to any existing ones, while valueList is replaced. Calling this twice
-    /// leaves item indexes out of step with values.
+    /// The rows of an earlier call are removed first, so item indexes always match the values.
     /// </summary>
     public void Initialize(List<string> list)
     {
+        ClearPanel();
         valueList = new List<string>();
 
         valueList = list;

@@ -229,6 +229,8 @@ public class PanelManager : Singleton<PanelManager>
 
     public void ShowStartPanel()
     {
+        BackPanel = MainMenuPanel;
+        AddNewBackPanel(MainMenuPanel);
         // The venue screen is set up directly when there is no location manager or no active
         // venue. Otherwise it is set up as the callback after the session lookup for that venue.
         if (LocationManager.Instance != null)

@@ -106,7 +106,7 @@ namespace Tests
 		}
 
 		// Job 9 without a beacon venue: no contest is looked up; the venue screen lists the fetched
-		// venues with the home venue chosen at registration selected.
+		// venues with the home venue chosen at registration selected, and back leaves it.
 		[Fact]
 		public void VenueScreenListsVenuesWithHomeVenueSelected()
 		{
@@ -122,6 +122,15 @@ namespace Tests
 				Assert.Equal("Harbour Bar", play.Shown(Venues));
 				Assert.Equal("Select Venue", play.Shown(Venues + "/Placeholder"));
 				Assert.Contains("-> True", play.Do("tap VenueManager.IsVenueValid"));
+
+				// issue 10: back returns to the main menu; a second opening lists each venue once
+				output += play.Do("tap PanelManager.BackFromSessionSetupPanel");
+				Assert.Contains("active=False", play.Do("show Canvas/SessionSetupPanel"));
+				Assert.Contains("MainMenuPanel", play.Do("get PanelManager.CurrentPanel"));
+				output += play.Do("tap PanelManager.ShowStartPanel", "wait 1", "click " + Venues + "/ShowMenuButton");
+				Assert.Contains("no object", play.Do("show " + Venues + "/MenuViewport/Items/#3"));
+				output += play.Do("click " + Venues + "/MenuViewport/Items/#2");
+				Assert.Equal("Quiz Cellar", play.Shown(Venues));
 				Play.NoExceptions(output);
 			}
 		}
