@@ -139,7 +139,6 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 			Singleton<GooglePlayGamesManager>.Instance.UnlockAchievement("YOUR_REDEEM_ACHIEVEMENT_ID");
 			RedeemStarsResponse response = JsonMapper.ToObject<RedeemStarsResponse> (request.text);
 			Singleton<PanelManager>.Instance.ShowRewardLabelPanel(response.posRewardId.ToString());
-			Singleton<GameManager>.Instance.Restart();
 		} else if (request.error.Contains("500")) {
 			Debug.Log("Redeem Limit Exceeded");
 		}else {

@@ -1,4 +1,5 @@
-// jobs.md 15: rewards and stars per venue, and the redeem refused for want of stars (issue 5).
+// jobs.md 15: rewards and stars per venue, the redeem refused for want of stars (issue 5), and the
+// redeemed reward id left on screen (issue 10).
 using System.IO;
 using Stubs.Server;
 using Xunit;
@@ -54,8 +55,11 @@ namespace Tests
 					"type " + Redeem + "ServerFieldPanel/ServerId S-17", "click " + Redeem + "ServerFieldPanel/Confirm");
 				Assert.Contains("achievement unlocked: YOUR_REDEEM_ACHIEVEMENT_ID", redeem);
 				Assert.Contains("\"serverId\":\"S-17\",\"posRewardId\":\"POS-000001\"", File.ReadAllText(WebServers.StatePath));
-				// the game restarts and shows what is left: 1 star, the pint gone (its limit is 1)
-				output += redeem + play.Do("wait 2", "tap PanelManager.ShowFinalRegisterPanel true", "wait 1", "click " + Stars + "#0/Static", "wait 2");
+				// issue 10: the reward id stays until the player leaves; then what is left: 1 star, the pint gone (its limit is 1)
+				output += redeem + play.Do("wait 2");
+				Assert.DoesNotContain("scene Game", redeem);
+				Assert.Contains("active=True text=\"Reward Id : POS-000001\"", play.Do("show " + Redeem + "RewardLabel/RewardIdLabel"));
+				output += play.Do("tap PanelManager.HideRedeemCongratsPanel", "wait 2", "tap PanelManager.ShowFinalRegisterPanel true", "wait 1", "click " + Stars + "#0/Static", "wait 2");
 				list = play.Do("screen");
 				Assert.Contains("Canvas/RewardsPanel/VenueStarCount: 1", list);
 				Assert.DoesNotContain("A free pint", list);
