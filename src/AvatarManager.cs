@@ -41,7 +41,7 @@ public class AvatarManager : Singleton<AvatarManager>
         // Reset on every start so a choice from an earlier session is never shown as already
         // picked.
         currentAvatar = -1;
-        avatarPrefab = Resources.Load<RectTransform>(@"Prefabs\AvatarPrefab");
+        avatarPrefab = Resources.Load<RectTransform>("Prefabs/AvatarPrefab");
         // Loads Avatar0 to Avatar35 from Resources; SetAvatar's index remapping depends on this
         // count.
         LoadAvatarSprites(36);
@@ -50,10 +50,10 @@ public class AvatarManager : Singleton<AvatarManager>
     void LoadAvatarSprites(int count)
     {
         sprites = new List<Sprite>();
-        defaultSprite = Resources.Load<Sprite>(string.Format(@"Avatars\DefaultAvatar2", count));
+        defaultSprite = Resources.Load<Sprite>(string.Format("Avatars/DefaultAvatar2", count));
         for (int i = 0; i < count; i++)
         {
-            sprites.Add(Resources.Load<Sprite>(string.Format(@"Avatars\Avatar{0}", i)));
+            sprites.Add(Resources.Load<Sprite>(string.Format("Avatars/Avatar{0}", i)));
         }
     }
     public void CreateItems()

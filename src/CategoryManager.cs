@@ -64,7 +64,7 @@ using UnityEngine.UI;
         void Start()
         {
             categorySprites = new List<CategoryButton>();
-            categoryPrefab = Resources.Load<RectTransform>(@"Prefabs\CategoryPrefab");
+            categoryPrefab = Resources.Load<RectTransform>("Prefabs/CategoryPrefab");
             isVotingClosed = false;
             SetCategorySelectionText(2);
             SelectedCategories = new List<int>();

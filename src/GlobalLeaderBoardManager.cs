@@ -25,7 +25,7 @@ public class GlobalLeaderBoardManager : Singleton<GlobalLeaderBoardManager>
         Items = new List<RectTransform>();
         leaderboardData = new List<string>();
         // Row prefab loaded from Resources at start.
-        panelPrefab = Resources.Load<RectTransform>("Prefabs\\GlobalLBRow");
+        panelPrefab = Resources.Load<RectTransform>("Prefabs/GlobalLBRow");
     }
 
     public void ShowLeaderboard()

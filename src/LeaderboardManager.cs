@@ -31,7 +31,7 @@ public class LeaderboardManager : Singleton<LeaderboardManager>
         Items = new List<RectTransform>();
         entries = new List<LeaderboardEntry>();
         // Same row as the global leaderboard: rank, name and score texts in an ItemData.
-        panelPrefab = Resources.Load<RectTransform>("Prefabs\\GlobalLBRow");
+        panelPrefab = Resources.Load<RectTransform>("Prefabs/GlobalLBRow");
     }
 
     public void StartRefresh()

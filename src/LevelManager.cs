@@ -67,9 +67,9 @@ public static class Levels
     {
         if (level > GetMaxLevel())
         {
-            return Resources.Load<Sprite>(@"Badges\maxrank");
+            return Resources.Load<Sprite>("Badges/maxrank");
         }
-        return Resources.Load<Sprite>(@"Badges\" + level);
+        return Resources.Load<Sprite>("Badges/" + level);
     }
 }
 

@@ -64,7 +64,7 @@ public class NewDropDown : MonoBehaviour {
         MaskPanel.onClick.AddListener(() => { StartShowing(); });
         itemsPanel = viewportPanel.Find("Items").GetComponent<RectTransform>();
         // Items are cloned from a prefab loaded from a Resources path.
-        prefab = Resources.Load<RectTransform>("Prefabs\\DropdownItem");
+        prefab = Resources.Load<RectTransform>("Prefabs/DropdownItem");
         error = ParentObject.Find("ErrorField").GetComponent<Text>();
         requiredSprite = ParentObject.Find("Asterisk").GetComponent<RectTransform>();
         verifiedSprite = ParentObject.Find("Verified").GetComponent<RectTransform>();

@@ -40,7 +40,7 @@ public class RewardsManager : Singleton<RewardsManager>
 	{
 		Items = new List<RectTransform>();
 		this.stars = StatsManager.Instance.AvailableStarCount;
-		panelPrefab = Resources.Load<RectTransform>(@"Prefabs\Reward");
+		panelPrefab = Resources.Load<RectTransform>("Prefabs/Reward");
     }
 
 	public void ShowRewards(RectTransform sender)

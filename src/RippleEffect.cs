@@ -9,7 +9,7 @@ public class RippleEffect : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-		prefab = Resources.Load<RectTransform>("Prefabs\\Ring");
+		prefab = Resources.Load<RectTransform>("Prefabs/Ring");
 		RectTransform panelImg = Instantiate<RectTransform>(prefab);
 		panelImg.SetParent(Panel.transform, false);
 		StartCoroutine(AddImages());

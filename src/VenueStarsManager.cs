@@ -23,7 +23,7 @@ public class VenueStarsManager : Singleton<VenueStarsManager>
         venueStars = new List<VenueStars>();
         Items = new List<RectTransform>();
         // The prefab is loaded once here, so Start must run before CreateItems.
-        panelPrefab = Resources.Load<RectTransform>(@"Prefabs\VenueStarsPanel");
+        panelPrefab = Resources.Load<RectTransform>("Prefabs/VenueStarsPanel");
     }
 
     public void ShowVenueStars() {

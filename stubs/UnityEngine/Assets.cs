@@ -185,7 +185,9 @@ namespace UnityEngine
 
 		static Object Load(string path, Type type)
 		{
-			path = Normalize(path);
+			// As on a phone, a Resources path takes forward slashes only: a backslash path finds nothing.
+			if (path.Contains('\\'))
+				return null;
 			if (type == typeof(Sprite) || type == typeof(Texture2D))
 			{
 				string key = type.Name + ":" + path;
