@@ -29,6 +29,12 @@ public class SessionManager : Singleton<SessionManager>
     private FieldScript codeField;
 
     /// <summary>
+    /// The last session fetch and the session timer it started; a new venue search stops both before
+    /// it fetches again.
+    /// </summary>
+    private Coroutine fetchRoutine, timerRoutine;
+
+    /// <summary>
     /// Initializes the code field.
     /// </summary>
     public void Start()
@@ -83,7 +89,7 @@ public class SessionManager : Singleton<SessionManager>
         
         // The wait panel is shown right away, before the fetch completes. On failure it is up to
         // CategoryManager's callbacks to move the player away from it.
-        StartCoroutine(FetchSession());
+        fetchRoutine = StartCoroutine(FetchSession());
 
         Singleton<GameManager>.Instance.StartPanel.gameObject.SetActive(false);
         Singleton<GameManager>.Instance.SetupPanel.gameObject.SetActive(false);
@@ -162,7 +168,7 @@ public class SessionManager : Singleton<SessionManager>
 
                 // The timer starts only after CurrentSession is set and the categories have been
                 // handed over, so a fetch near the five-second mark sees the complete session.
-                StartCoroutine(StartSessionTimer(CurrentSession.TimeRemain - latency));
+                timerRoutine = StartCoroutine(StartSessionTimer(CurrentSession.TimeRemain - latency));
 
                 if (onSuccess != null)
                 {
@@ -206,8 +212,9 @@ public class SessionManager : Singleton<SessionManager>
                 Singleton<GameManager>.Instance.WaitPanel.gameObject.SetActive(true);
             };
 
-            StopCoroutine(FetchSession("http://venue.trivia-backend.example/findSessionByVenue.php", "VenueID", venueId, onFailed, onFailed, null));
-            StartCoroutine(FetchSession("http://venue.trivia-backend.example/findSessionByVenue.php", "VenueID", venueId, onFailed, onFailed, onSuccess));
+            if (fetchRoutine != null) StopCoroutine(fetchRoutine);
+            if (timerRoutine != null) StopCoroutine(timerRoutine);
+            fetchRoutine = StartCoroutine(FetchSession("http://venue.trivia-backend.example/findSessionByVenue.php", "VenueID", venueId, onFailed, onFailed, onSuccess));
         }
         else
         {

@@ -93,7 +93,8 @@ namespace Tests
 		}
 
 		// Job 5: a beacon in the login scene makes its venue active and preselects it on the register
-		// form; in the game another venue's beacon switches it, and the start panel finds its contest.
+		// form; in the game another venue's beacon switches it, and the start panel finds its contest,
+		// whose questions start once however often it is looked up.
 		[Fact]
 		public void BeaconVenueIsActivePreselectedAndItsContestFound()
 		{
@@ -110,6 +111,9 @@ namespace Tests
 				output += play.Do("tap PanelManager.ShowStartPanel", "wait 1");
 				Assert.Contains("SessionId = 7777", play.Do("get SessionManager.SessionId"));
 				Assert.Contains("active=True", play.Do("show Canvas/WaitPanel"));
+				// issue 15: leaving and looking the contest up again stops the first countdown: questions start once
+				output += play.Do("tap GameManager.ExitQuiz", "wait 95");
+				Assert.Equal("1/9", play.Shown("Canvas/GamePanel/QuestionPanel/QuestionCountText"));
 				Play.NoExceptions(output);
 			}
 		}
