@@ -15,6 +15,8 @@ public class BeaconManager : MonoBehaviour
 
 	public float beaconTimeOutDuration = 30f;
 
+	private Coroutine sweep;
+
 	public static BeaconManager Instance { get; private set; }
 
 	public List<Beacon> activeBeacons { get; private set; }
@@ -58,9 +60,9 @@ public class BeaconManager : MonoBehaviour
 				try
 				{
 					iBeaconReceiver.Scan();
-					// Each POWERED_ON starts another sweep coroutine, so toggling Bluetooth leaves
-					// several running.
-					StartCoroutine(removeTimedOutBeacons());
+					// One sweep coroutine for all POWERED_ON reports, so toggling Bluetooth does not
+					// start another.
+					if (sweep == null) sweep = StartCoroutine(removeTimedOutBeacons());
 				}
 				catch (Exception ex)
 				{
@@ -118,13 +120,14 @@ public class BeaconManager : MonoBehaviour
 		Beacon beacon = null;
 		foreach (Beacon newBeacon in newBeacons)
 		{
-			// Matches on instance only, so a repeated sighting refreshes the stored object and the
-			// incoming one is discarded.
+			// Matches on instance only; a repeated sighting replaces the stored object, so the
+			// update carries the new range data.
 			beacon = getBeacon(newBeacon.instance);
 
 			if (beacon != null)
 			{
-				onBeaconUpdated(beacon);
+				activeBeacons[activeBeacons.IndexOf(beacon)] = newBeacon;
+				onBeaconUpdated(newBeacon);
 			}
 			else
 			{
