@@ -81,7 +81,7 @@ public class FacebookExtraDetailsManager : Singleton<FacebookExtraDetailsManager
             print("Fetch Session: Error in connection");
         }
 
-
+        request.Dispose();
     }
 
 

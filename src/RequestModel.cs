@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using System;
 
 /// <summary>
-/// Each request shows the loading state, and the finally block always clears it. Exceptions thrown
-/// by the callbacks are logged and swallowed.
+/// Each request shows the loading state, and the finally block always clears it and releases the
+/// request. Exceptions thrown by the callbacks are logged and swallowed.
 /// </summary>
 public static class RequestManager
 {
@@ -52,6 +52,7 @@ public static class RequestManager
         finally
         { 
             GamesparksManager.StopLoading();
+            request.Dispose();
         }
     }
 }

@@ -166,9 +166,10 @@ public class RewardsManager : Singleton<RewardsManager>
             {
                 if (string.IsNullOrEmpty(www.error))
                 {
-                    Sprite img = Sprite.Create(www.texture, new Rect(0.0f, 0.0f, www.texture.width, www.texture.height), new Vector2(0, 0));
+                    Texture2D texture = www.texture;
+                    Sprite img = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0, 0));
                     reward.RewardSprite = img;
-                    var bytes = Utility.GetBytesFromTextur(www.texture);
+                    var bytes = Utility.GetBytesFromTextur(texture);
                     // The image is saved to disk so the next run can load it from the cache
                     // instead.
                     FileManager.SaveRewardImage(reward.rewardId, bytes);
@@ -186,6 +187,7 @@ public class RewardsManager : Singleton<RewardsManager>
                     Debug.Log(www.error);
                 }
             }
+            www.Dispose();
         }
         GamesparksManager.StopLoading();
     }

@@ -84,12 +84,12 @@ public class VenueManager : Singleton<VenueManager>
 
     /// <summary>
     /// If the stored home venue matches no fetched venue (case-insensitive), the first venue
-    /// becomes the home venue and is saved on the server; an empty list makes FirstOrDefault return
-    /// null.
+    /// becomes the home venue and is saved on the server; an empty list leaves the home venue as it
+    /// is.
     /// </summary>
     void ValidateHomeVenue()
     {
-        if(venues.All(x => string.Compare(x.description, PlayerPrefs.GetString("PlayerHomeVenue"), true) != 0))
+        if(venues.Count > 0 && venues.All(x => string.Compare(x.description, PlayerPrefs.GetString("PlayerHomeVenue"), true) != 0))
         {
             PlayerPrefs.SetString("PlayerHomeVenue", venues.FirstOrDefault().description);
             var data = new Dictionary<string, object>();

@@ -39,7 +39,7 @@ namespace UnityEngine
 	}
 
 	/// <summary>Sent at construction and done at once; "yield return www" resumes the next frame.</summary>
-	public class WWW
+	public class WWW : IDisposable
 	{
 		readonly WebResponse response;
 		readonly string url;
@@ -120,6 +120,11 @@ namespace UnityEngine
 				}
 				return tex;
 			}
+		}
+
+		/// <summary>As Unity's: releases the request; here nothing is held outside managed memory.</summary>
+		public void Dispose()
+		{
 		}
 	}
 }
