@@ -125,7 +125,7 @@ public class FieldScript : MonoBehaviour
             }
         }
 
-        if(Utility.IsProfane(Value, sources) && string.Compare(regex, @"^[a-zA-Z][a-zA-Z0-9._-]*[@]{1}[a-zA-Z0-9]+[.][a-zA-Z]{2,3}([.][a-zA-Z]{2,3})*$", true) != 0 && string.Compare(context, "Contest Code", true) != 0)
+        if(Utility.IsProfane(Value, sources) && string.Compare(regex, @"^[a-zA-Z][a-zA-Z0-9._-]*[@]{1}[a-zA-Z0-9-]+([.][a-zA-Z0-9-]+)*[.][a-zA-Z]{2,}$", true) != 0 && string.Compare(context, "Contest Code", true) != 0)
         {
             SetError("Keep it Clean Please");
             IsValid = false;

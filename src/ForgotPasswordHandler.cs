@@ -258,7 +258,7 @@ public class ForgotPasswordHandler : Singleton<ForgotPasswordHandler>
             return false;
         }
 
-        string EmailRegex = @"^[a-zA-Z][a-zA-Z0-9._-]*[@]{1}[a-zA-Z0-9]+[.][a-zA-Z]{2,3}([.][a-zA-Z]{2,3})*$";
+        string EmailRegex = @"^[a-zA-Z][a-zA-Z0-9._-]*[@]{1}[a-zA-Z0-9-]+([.][a-zA-Z0-9-]+)*[.][a-zA-Z]{2,}$";
 
         if (email.Length < 5 || !Regex.IsMatch(email, EmailRegex))
         {

@@ -93,7 +93,7 @@ public class RegisterPlayer : MonoBehaviour
 				break;
 			case "Email":
 				Email = FieldPanel.Find(f).GetComponent<FieldScript>();
-				Email.Initialize(f, "^[a-zA-Z][a-zA-Z0-9._-]*[@]{1}[a-zA-Z0-9]+[.][a-zA-Z]{2,3}([.][a-zA-Z]{2,3})*$", InputField.ContentType.EmailAddress);
+				Email.Initialize(f, "^[a-zA-Z][a-zA-Z0-9._-]*[@]{1}[a-zA-Z0-9-]+([.][a-zA-Z0-9-]+)*[.][a-zA-Z]{2,}$", InputField.ContentType.EmailAddress);
 				fieldScripts.Add(Email);
 				break;
 			case "Password":
@@ -183,7 +183,7 @@ public class RegisterPlayer : MonoBehaviour
 
 	bool IsValidEmail(string email)
 	{
-		var regex = "^[a-zA-Z][a-zA-Z0-9._-]*[@]{1}[a-zA-Z0-9]+[.][a-zA-Z]{2,3}([.][a-zA-Z]{2,3})*$";
+		var regex = "^[a-zA-Z][a-zA-Z0-9._-]*[@]{1}[a-zA-Z0-9-]+([.][a-zA-Z0-9-]+)*[.][a-zA-Z]{2,}$";
 		
 		return Regex.IsMatch(email, regex);
 	}

@@ -105,7 +105,7 @@ public class RewardRegister : Singleton<RewardRegister>
 
 				case "Email":
 					this.Email = panel.Find(basePath + field).GetComponent<FieldScript>();
-					this.Email.Initialize(field, @"^[a-zA-Z][a-zA-Z0-9._-]*[@]{1}[a-zA-Z0-9]+[.][a-zA-Z]{2,3}([.][a-zA-Z]{2,3})*$", InputField.ContentType.EmailAddress);
+					this.Email.Initialize(field, @"^[a-zA-Z][a-zA-Z0-9._-]*[@]{1}[a-zA-Z0-9-]+([.][a-zA-Z0-9-]+)*[.][a-zA-Z]{2,}$", InputField.ContentType.EmailAddress);
                     this.fieldScripts.Add(Email);
                     break;
 

@@ -114,7 +114,7 @@ public class UserInfoChangeRegister : Singleton<UserInfoChangeRegister> {
                     break;
                 case "Email":
                     Email = panel.Find(basePath + field).GetComponent<FieldScript>();
-                    Email.Initialize(field, "^[a-zA-Z][a-zA-Z0-9._-]*[@]{1}[a-zA-Z0-9]+[.][a-zA-Z]{2,3}([.][a-zA-Z]{2,3})*$",
+                    Email.Initialize(field, "^[a-zA-Z][a-zA-Z0-9._-]*[@]{1}[a-zA-Z0-9-]+([.][a-zA-Z0-9-]+)*[.][a-zA-Z]{2,}$",
                                      InputField.ContentType.EmailAddress);
                     fieldScripts.Add(Email);
                     break;

@@ -36,11 +36,11 @@ namespace Tests
 				Assert.Contains("AvatarError: Avatar is required", screen);
 				Assert.Equal("Login", play.Scene);
 
-				output += play.Register("alice1", "alice@example.com", 2);
+				output += play.Register("alice1", "alice@mail.my-site.info", 2);
 				Assert.Equal("Game", play.Scene);
 				Assert.True(GameSparksBackend.AccountExists("alice1"));
 				Assert.True(GameSparksBackend.CheckPassword("alice1", "secret1"));
-				Assert.Equal("alice@example.com", GameSparksBackend.GetEmail("alice1"));
+				Assert.Equal("alice@mail.my-site.info", GameSparksBackend.GetEmail("alice1"));
 				screen = play.Do("screen");
 				Assert.Contains(Menu + "Profile/MenuUsername: alice1", screen);
 				Assert.Contains(Menu + "Profile/MenuName: alice", screen);
@@ -223,7 +223,7 @@ namespace Tests
 					Assert.Contains("text=\"Username already taken\"", play.Do("show " + Info + "UserName/ErrorField"));
 					Assert.True(GameSparksBackend.AccountExists("alicia"));
 
-					output += play.Do("type " + Info + "UserName aliciax", "tap UserInfoChangeRegister.SubmitForm", "wait 1");
+					output += play.Do("type " + Info + "UserName aliciax", "type " + Info + "Email alicia@mail.my-site.info", "tap UserInfoChangeRegister.SubmitForm", "wait 1");
 					Assert.Contains("active=False", play.Do("show Canvas/InfoChangePanel"));
 					Assert.Contains(Menu + "Profile/MenuUsername: aliciax", play.Do("screen"));
 					Assert.True(GameSparksBackend.AccountExists("aliciax"));
@@ -233,6 +233,7 @@ namespace Tests
 					Assert.Equal(31, saved.GetInt("PlayerAge"));
 					Assert.Equal("Female", saved.GetString("PlayerGender"));
 					Assert.Equal("0123456789", saved.GetString("PlayerNumber"));
+					Assert.Equal("alicia@mail.my-site.info", saved.GetString("PlayerEmail"));
 					Assert.Contains(Info + "Gender/DropDown: Female", play.Do("tap PanelManager.ShowInfoChangePanel", "screen"));
 					Play.NoExceptions(output);
 				}

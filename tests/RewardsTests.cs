@@ -23,7 +23,7 @@ namespace Tests
 			Assert.Contains(Stars + "VenueStarsPanel(Clone)/Count: 4", play.Do("screen"));
 			output += play.Do("click " + Stars + "#0/Static", "wait 1",
 				"type " + Fields + "LastName Smith", "type " + Fields + "MobileNumber 0123456789",
-				"type " + Fields + "BirthDate 07/11", "type " + Fields + "Age 30",
+				"type " + Fields + "BirthDate 07/11", "type " + Fields + "Age 30", "type " + Fields + "Email alice@mail.my-site.info",
 				"click " + Fields + "Gender/DropDown/ShowMenuButton", "click " + Fields + "Gender/DropDown/MenuViewport/Items/#1",
 				"tap RewardRegister.SubmitForm");
 			Assert.Contains("VenueName: The Red Lion", play.Do("screen"));
