@@ -17,7 +17,11 @@ public class Loader : Singleton<Loader>
     public RectTransform LoadingPanel;
 
     
-	public void Start () {}
+	public void Start ()
+	{
+        this.registerAnimator = this.RegisterPanel.gameObject.GetComponent<Animator>();
+        this.loginAnimator = this.LoginPanel.gameObject.GetComponent<Animator>();
+	}
 
     public void ChangeLoginPanel(bool val)
     {
@@ -36,8 +40,6 @@ public class Loader : Singleton<Loader>
         }
         else
         {
-            this.registerAnimator = this.RegisterPanel.gameObject.GetComponent<Animator>();
-            this.loginAnimator = this.LoginPanel.gameObject.GetComponent<Animator>();
             StartCoroutine(TimeManager.WaitAndExecute(2.5f, ShowLogin));
         }
     }

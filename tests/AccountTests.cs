@@ -113,6 +113,11 @@ namespace Tests
 							Assert.Null(GameSparksBackend.LoggedInUserName);
 							Assert.Contains("active=True", stale.Do("show Canvas/ProfilePanel"));
 							Assert.False(PlayerPrefs.HasKey("Password"));
+
+							// a saved Facebook login whose automatic try is cancelled: the register page still opens
+							PlayerPrefs.SetString("Password", "FB");
+							using (var social = stale.Restart())
+								output += social.Do("wait 3", "tap Loader.LoadRegisterPage", "wait 1", "tap Loader.BackToLogin", "wait 1");
 							Play.NoExceptions(output);
 						}
 					}
