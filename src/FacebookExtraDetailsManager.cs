@@ -107,6 +107,6 @@ public class FacebookExtraDetailsManager : Singleton<FacebookExtraDetailsManager
         {
             return null;
         }
-        return LocationManager.Instance.activeVenue.Vname;
+        return LocationManager.Instance.activeVenue.Vname.Replace("\r", string.Empty).Replace("\n", string.Empty);
     }
 }

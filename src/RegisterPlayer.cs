@@ -218,8 +218,8 @@ public class RegisterPlayer : MonoBehaviour
 			if (!string.IsNullOrEmpty (request.text)) {
 				var result = JsonMapper.ToObject<List<Venue>>(request.text);
 				venueInfoList.AddRange(result);
-				// Line breaks are stripped from the names shown in the list, while GetVenueID
-				// matches the selection against the raw Vname.
+				// Line breaks are stripped from the names shown in the list; GetVenueID (and the
+				// home venue it saves) and the beacon venue's preselection use the same form.
 				var venues = venueInfoList.Select(x => x.Vname.Replace ("\r", string.Empty).Replace ("\n", string.Empty)).ToList();
 				HomeVenue.Initialize(venues);
 				updateInitialVenue();
@@ -236,7 +236,8 @@ public class RegisterPlayer : MonoBehaviour
 		for(int i = 0; i < venueInfoList.Count; i++)
 		{
 			var venue = venueInfoList[i];
-			if(string.Compare(venue.Vname, HomeVenue.Value, true) == 0)
+			var venueName = venue.Vname.Replace ("\r", string.Empty).Replace ("\n", string.Empty);
+			if(string.Compare(venueName, HomeVenue.Value, true) == 0)
 			{
 				venueId = venue.Vid;
 				Debug.Log("GetVenueID result is : " + venueId);
@@ -244,8 +245,8 @@ public class RegisterPlayer : MonoBehaviour
 				// preference.
 				if(!PlayerPrefs.HasKey("PlayerHomeVenue"))
 				{
-					Debug.Log("Saving Venue preferrence : " + venue.Vname);
-					PlayerPrefs.SetString("PlayerHomeVenue", venue.Vname);
+					Debug.Log("Saving Venue preferrence : " + venueName);
+					PlayerPrefs.SetString("PlayerHomeVenue", venueName);
 				}
 				break;
 			}
@@ -292,6 +293,6 @@ public class RegisterPlayer : MonoBehaviour
 		if (LocationManager.Instance == null || LocationManager.Instance.activeVenue == null)
 			return null;
 		
-		return LocationManager.Instance.activeVenue.Vname;
+		return LocationManager.Instance.activeVenue.Vname.Replace ("\r", string.Empty).Replace ("\n", string.Empty);
 	}
 }
