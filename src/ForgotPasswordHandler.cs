@@ -199,9 +199,9 @@ public class ForgotPasswordHandler : Singleton<ForgotPasswordHandler>
             string generatedKey = Utility.GetRandomString();
             PlayerPrefs.SetString("SecurityKey", generatedKey);
 
-            //SMTP host and port from the SMTP_HOST and SMTP_PORT settings, gmail by default
+            //SMTP host, port and password from the SMTP_HOST, SMTP_PORT and SMTP_PASSWORD settings, gmail by default
             string fromEmail = "noreply@mailer.example";
-            string alsoFromEmail = "YOUR_SMTP_PASSWORD";
+            string alsoFromEmail = Environment.GetEnvironmentVariable("SMTP_PASSWORD") ?? "YOUR_SMTP_PASSWORD";
             MailMessage mail = new MailMessage(fromEmail, toEmail);
             SmtpClient client = new SmtpClient(Environment.GetEnvironmentVariable("SMTP_HOST") ?? "smtp.gmail.com", int.Parse(Environment.GetEnvironmentVariable("SMTP_PORT") ?? "587"));
 
