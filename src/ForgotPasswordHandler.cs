@@ -202,8 +202,8 @@ public class ForgotPasswordHandler : Singleton<ForgotPasswordHandler>
             //SMTP host, port and password from the SMTP_HOST, SMTP_PORT and SMTP_PASSWORD settings, gmail by default
             string fromEmail = "noreply@mailer.example";
             string alsoFromEmail = Environment.GetEnvironmentVariable("SMTP_PASSWORD") ?? "YOUR_SMTP_PASSWORD";
-            MailMessage mail = new MailMessage(fromEmail, toEmail);
-            SmtpClient client = new SmtpClient(Environment.GetEnvironmentVariable("SMTP_HOST") ?? "smtp.gmail.com", int.Parse(Environment.GetEnvironmentVariable("SMTP_PORT") ?? "587"));
+            using MailMessage mail = new MailMessage(fromEmail, toEmail);
+            using SmtpClient client = new SmtpClient(Environment.GetEnvironmentVariable("SMTP_HOST") ?? "smtp.gmail.com", int.Parse(Environment.GetEnvironmentVariable("SMTP_PORT") ?? "587"));
 
             mail.Subject = "Trivia Smash Reset password";
             mail.Body = string.Format("Your security key to reset password for username {0} is : {1}", username, generatedKey);
