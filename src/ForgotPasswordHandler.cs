@@ -81,6 +81,7 @@ public class ForgotPasswordHandler : Singleton<ForgotPasswordHandler>
             GSRequestData data = new GSRequestData(jsn);
             new AuthenticationRequest().SetUserName(username).SetPassword(string.Empty).SetScriptData(data).Send((response) =>
             {
+                GamesparksManager.StopLoading();
                 if (response.Errors != null && response.HasErrors)
                 {
                     Debug.Log("Success");
@@ -90,8 +91,10 @@ public class ForgotPasswordHandler : Singleton<ForgotPasswordHandler>
                 LoginPanel.gameObject.SetActive(true);
             });
         }
-
-        GamesparksManager.StopLoading();
+        else
+        {
+            GamesparksManager.StopLoading();
+        }
     }
 
     public void GetRegisteredEmail(string username)
@@ -127,8 +130,6 @@ public class ForgotPasswordHandler : Singleton<ForgotPasswordHandler>
             }
 
         });
-
-        GamesparksManager.StopLoading();
     }
 
     public void ResetFields()
