@@ -494,10 +494,10 @@ public class ProfileManager : Singleton<ProfileManager>
 		GSData gsProfile = GamesparksManager.Instance.GSProfile;
 		if (gsProfile.ContainsKey(key))
 		{
-			// The parse uses the current culture. If it fails, TryParse writes DateTime.MinValue
-			// into the out value.
-			System.DateTime registerTimestamp = System.DateTime.Now.AddDays(-1);
-			System.DateTime.TryParse(gsProfile.GetString(key), out registerTimestamp);
+			// The parse uses the current culture; a value it cannot read falls back to yesterday.
+			System.DateTime registerTimestamp;
+			if (!System.DateTime.TryParse(gsProfile.GetString(key), out registerTimestamp))
+				registerTimestamp = System.DateTime.Now.AddDays(-1);
 			RegistrationTimeStamp = registerTimestamp;
 		}
 	}
