@@ -80,9 +80,10 @@ public class UserInfoChangeRegister : Singleton<UserInfoChangeRegister> {
             switch (field) {
                 case "UserName":
                     UserName = panel.Find(basePath + field).GetComponent<FieldScript>();
-                    // Two or more letters, apostrophes or hyphens; digits and spaces are rejected.
-                    UserName.Initialize(field, "^[a-zA-Z'-]{2,}$",
-                                        InputField.ContentType.Name);
+                    // The same rule as the registration form's username: a leading letter and at
+                    // least four characters, digits allowed.
+                    UserName.Initialize(field, "^[a-zA-Z][0-9a-zA-Z'-.]{3,}$",
+                                        InputField.ContentType.Alphanumeric);
                     fieldScripts.Add(UserName);
                     break;
                 case "FirstName":

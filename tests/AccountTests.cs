@@ -228,12 +228,12 @@ namespace Tests
 					Assert.Contains("text=\"Username already taken\"", play.Do("show " + Info + "UserName/ErrorField"));
 					Assert.True(GameSparksBackend.AccountExists("alicia"));
 
-					output += play.Do("type " + Info + "UserName aliciax", "type " + Info + "Email alicia@mail.my-site.info", "tap UserInfoChangeRegister.SubmitForm", "wait 1");
+					output += play.Do("type " + Info + "UserName alicia2", "type " + Info + "Email alicia@mail.my-site.info", "tap UserInfoChangeRegister.SubmitForm", "wait 1");
 					Assert.Contains("active=False", play.Do("show Canvas/InfoChangePanel"));
-					Assert.Contains(Menu + "Profile/MenuUsername: aliciax", play.Do("screen"));
-					Assert.True(GameSparksBackend.AccountExists("aliciax"));
+					Assert.Contains(Menu + "Profile/MenuUsername: alicia2", play.Do("screen"));
+					Assert.True(GameSparksBackend.AccountExists("alicia2"));
 					Assert.False(GameSparksBackend.AccountExists("alicia"));
-					var saved = GameSparksBackend.GetPlayerData("aliciax");
+					var saved = GameSparksBackend.GetPlayerData("alicia2");
 					Assert.Equal("smith", saved.GetString("PlayerLastName"));
 					Assert.Equal(31, saved.GetInt("PlayerAge"));
 					Assert.Equal("Female", saved.GetString("PlayerGender"));
