@@ -358,7 +358,8 @@ using UnityEngine.UI;
             if (categorySprites != null && categorySprites.Count > 0)
             {
                 CategoryButton match = categorySprites.FirstOrDefault(x => String.Compare(x.Category, category, true) == 0);
-                if (match != null)
+                // The records are made with new, so Unity would call them null: a plain reference check.
+                if ((object)match != null)
                     result = match.NormalSprite;
 
             }

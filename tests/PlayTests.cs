@@ -1,5 +1,6 @@
 // jobs.md 7 (quick game), 8 (venue contest by code), 9 (venue screen), issue 5's contest not found,
-// issue 3's lobby leaderboard, venue list and venue images, issue 10's late answer and venue screen:
+// issue 3's lobby leaderboard, venue list and venue images, issue 10's late answer and venue screen,
+// issue 16's category image:
 // driven through the host's commands.
 using System.IO;
 using System.Linq;
@@ -77,6 +78,9 @@ namespace Tests
 				output += play.Do("wait 4");
 				Assert.Equal("1/9", play.Shown(Question + "QuestionCountText"));
 				Assert.Contains("sprite=http://venue.example/images/venue/venue101.png", play.Do("show Canvas/GamePanel/InGameBanner"));
+				// the question's image, else its category's
+				var category = Regex.Match(play.Do("get QuestionManager.GetCurrentQuestion"), @"Category=(\w+)").Groups[1].Value;
+				Assert.Matches(@"sprite=http://\S+/(q\d+|" + category + @")\.png ", play.Do("show " + Question + "CategoryImage"));
 				output += play.AnswerRight();
 
 				// questions 1-3 end at 81 s: the lobby shows the session's board with the player's row

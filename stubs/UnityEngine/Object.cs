@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: UnityEngine.Object, the base of engine objects, where a destroyed object equals null.
+// Stand-in for the Unity engine: UnityEngine.Object, the base of engine objects, where a destroyed object, or a component made with new, equals null.
 using System.Linq;
 
 namespace UnityEngine
@@ -16,7 +16,7 @@ namespace UnityEngine
 
 		static bool IsNull(Object o)
 		{
-			return ReferenceEquals(o, null) || o.destroyed;
+			return ReferenceEquals(o, null) || o.destroyed || (o is Component && ReferenceEquals(((Component)o).owner, null));
 		}
 
 		public static bool operator ==(Object a, Object b)
