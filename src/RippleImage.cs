@@ -25,6 +25,6 @@ class RippleImage: MonoBehaviour {
 		}
 
 
-		DestroyImmediate(this);
+		DestroyImmediate(gameObject);
 	}
 }

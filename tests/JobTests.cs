@@ -146,15 +146,17 @@ namespace Tests
 				output += play.Do("wait 0.25");
 				Assert.Contains("active=True", play.Do("show InternetAnimation/top"));
 
-				// a ring every third of a second; each grows and fades out in a second, then its RippleImage goes
+				// a ring every third of a second; each grows and fades out in a second, then goes
 				output += play.Do("add RippleEffect", "wait 1.2");
 				var panel = EngineHost.FindPath("RippleEffect/Panel").transform;
-				Assert.InRange(panel.childCount, 3, 6);
-				Assert.DoesNotContain("RippleImage", play.Do("show RippleEffect/Panel/#0"));
-				Assert.True(Kit.Find<Image>(panel.GetChild(0).gameObject).color.a <= 0.05f);
+				Assert.InRange(panel.childCount, 2, 4);
+				Assert.Contains("RippleImage", play.Do("show RippleEffect/Panel/#0"));
+				Assert.InRange(Kit.Find<Image>(panel.GetChild(0).gameObject).color.a, 0.01f, 0.3f);
 				var last = panel.GetChild(panel.childCount - 1).gameObject;
 				Assert.Contains("RippleImage", play.Do("show RippleEffect/Panel/#" + (panel.childCount - 1)));
 				Assert.InRange(Kit.Find<Image>(last).color.a, 0.05f, 0.99f);
+				output += play.Do("wait 2");
+				Assert.InRange(panel.childCount, 2, 4);
 
 				// the Game scene's pref reader, then Reset wipes the prefs
 				output += play.Register(avatar: 4);
