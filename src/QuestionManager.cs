@@ -94,9 +94,13 @@ public class QuestionManager : Singleton<QuestionManager>
 		Debug.Log("AddSecondsToTimer");
 		Debug.Log("timer " + Timer + "val " + val);
 
+		// Only a CheckAnswer still pending is run or moved: once it has run, or a single-player
+		// answer was marked at once, the question is not checked again.
+		bool checkPending = IsInvoking("CheckAnswer");
+
 		// Adding time that runs past the question's end closes this question and carries the
-		// remainder into the next ones, recursing while a whole 17 s question or more is left
-		// over.
+		// remainder into the next ones through this method again, which moves the next
+		// question's check too.
 		if (Timer + (float)val >= 17f)
 		{
 			float resrestoftime = 17f - Timer;
@@ -112,17 +116,13 @@ public class QuestionManager : Singleton<QuestionManager>
 
 
 				Debug.Log("LoadNextQuestion AddSecondsToTimer");
-				CheckAnswer();
+				if (checkPending)
+					CheckAnswer();
 				LoadNextQuestion();
-				if ((float)val - resrestoftime >= 17f)
-				{
-					AddSecondsToTimer((float)val - resrestoftime);
-				}
-				else
-					Timer += (float)val - resrestoftime;
+				AddSecondsToTimer((float)val - resrestoftime);
 			}
 		}
-		else
+		else if (checkPending)
 		{
 			// The pending CheckAnswer was set for the old Timer; it is rescheduled so it still
 			// fires at the 15 s mark, e.g. Timer 4 + 6 s gives a call in 15 - 10 = 5 s.
@@ -130,6 +130,8 @@ public class QuestionManager : Singleton<QuestionManager>
 			Timer += (float)val;
 			Invoke("CheckAnswer", 15 - Timer);
 		}
+		else
+			Timer += (float)val;
 	}
 
 	public void Update()

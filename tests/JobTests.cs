@@ -117,6 +117,16 @@ namespace Tests
 				output += play.Do("pause 1");
 				Assert.InRange(Play.Number(play.Do("get QuestionManager.Timer")) - before, 0.9f, 1.4f);
 
+				// issue 16: away after the 15 s check, even past the question's end, the answer counts
+				// once; the next question is still checked at its 15 s
+				output += play.AnswerRight() + play.Do("wait " + (15.5f - Play.Number(play.Do("get QuestionManager.Timer"))).ToString(System.Globalization.CultureInfo.InvariantCulture), "pause 1");
+				Assert.Equal(1, Play.Number(play.Do("get QuestionManager.RightCount")));
+				output += play.Do("pause 3");
+				Assert.Equal(1, Play.Number(play.Do("get QuestionManager.RightCount")));
+				output += play.AnswerRight();
+				WaitFor(play, "show " + Question + "QuestionCountText", "\"3/");
+				Assert.Equal(2, Play.Number(play.Do("get QuestionManager.RightCount")));
+
 				// the lobby after the third question: 2 s away with 1 s left starts question 4 at about 1 s
 				WaitFor(play, "get GameManager.GameState", "= Lobby");
 				output += play.Do("wait " + (Play.Number(play.Do("get GameManager.lobbyTimer")) - 1f).ToString(System.Globalization.CultureInfo.InvariantCulture), "pause 2");

@@ -577,6 +577,11 @@ namespace UnityEngine
 			invokes.RemoveAll(i => i.Owner == owner && (name == null || i.Name == name));
 		}
 
+		internal static bool IsInvoking(MonoBehaviour owner, string name)
+		{
+			return invokes.Any(i => i.Owner == owner && i.Name == name);
+		}
+
 		static void RunInvokes()
 		{
 			var due = invokes.Where(i => i.Due <= Time.scaledTime + 1e-6).OrderBy(i => i.Due).ToList();

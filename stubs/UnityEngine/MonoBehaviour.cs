@@ -116,5 +116,10 @@ namespace UnityEngine
 		{
 			EngineHost.CancelInvokes(this, methodName);
 		}
+
+		public bool IsInvoking(string methodName)
+		{
+			return EngineHost.IsInvoking(this, methodName);
+		}
 	}
 }
