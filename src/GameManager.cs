@@ -218,7 +218,7 @@ public class GameManager : Singleton<GameManager>
             GooglePlayGamesManager.Instance.UnlockAchievement("ACHIEVEMENT_ID_PLAYED_ONCE");
             GooglePlayGamesManager.Instance.UnlockAchievement("ACHIEVEMENT_ID_PLAYED_5");
         }
-        else if (numGames >= 10 && numGames < 20)
+        else if (numGames >= 10 && numGames < 50)
         {
             GooglePlayGamesManager.Instance.UnlockAchievement("ACHIEVEMENT_ID_PLAYED_ONCE");
             GooglePlayGamesManager.Instance.UnlockAchievement("ACHIEVEMENT_ID_PLAYED_5");
