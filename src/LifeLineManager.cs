@@ -176,8 +176,10 @@ class LifeLineManager : Singleton<LifeLineManager>
     {
         int lifeLineToAdd = UnityEngine.Random.Range(1, 3);
         LifeLineType type = (LifeLineType)lifeLineToAdd;
+        // With three held nothing is added, so no slot plays the bonus animation.
+        bool full = LifeLines != null && LifeLines.Count >= 3;
         int? index = AddLifeLine(type);
-        if (index.HasValue && index.Value <= 2)
+        if (!full && index.HasValue && index.Value <= 2)
         {
             LifelineButtons[(int)index].GetComponent<Animator>().Play("BonusAnswer");
         }
