@@ -152,9 +152,11 @@ using UnityEngine.UI;
                     yield return www;
                     if (string.IsNullOrEmpty(www.error) && www.isDone)
                     {
-                        Sprite crSprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+                        // Each read of www.texture decodes a new texture, so it is read once.
+                        Texture2D tex = www.texture;
+                        Sprite crSprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0, 0));
                         categorySprite.NormalSprite = crSprite;
-                        byte[] textureBytes = Utility.GetBytesFromTextur(www.texture);
+                        byte[] textureBytes = Utility.GetBytesFromTextur(tex);
                         FileManager.SaveCategoryImage(categorySprite.Category, textureBytes);
                     }
                 }
@@ -174,9 +176,11 @@ using UnityEngine.UI;
                     yield return www;
                     if (string.IsNullOrEmpty(www.error) && www.isDone)
                     {
-                        Sprite crSprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+                        // Each read of www.texture decodes a new texture, so it is read once.
+                        Texture2D tex = www.texture;
+                        Sprite crSprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0, 0));
                         categorySprite.SelectedSprite = crSprite;
-                        byte[] textureBytes = Utility.GetBytesFromTextur(www.texture);
+                        byte[] textureBytes = Utility.GetBytesFromTextur(tex);
                         FileManager.SaveCategoryImage(categorySprite.Category + "_select", textureBytes);
                     }
                 }
