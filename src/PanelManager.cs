@@ -433,7 +433,7 @@ public class PanelManager : Singleton<PanelManager>
 				}
 				else
 				{
-					adText.text = string.Format("<b>Current XP : {0}</b> \n\nWatch an Ad to Earn \n\nEXTRA 30 XP", tokens);
+					adText.text = string.Format("<b>Current XP : {0}</b> \n\nWatch an Ad to Earn \n\nEXTRA 30 XP", StatsManager.Instance.ExperiencePoints);
 				}
 			}
 
