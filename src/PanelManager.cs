@@ -264,7 +264,7 @@ public class PanelManager : Singleton<PanelManager>
 		// Last() throws when the history is empty, so every way into the start panel must first
 		// push an entry.
 		RectTransform backPanel = BackPanels.Last ();
-		BackPanels.Remove (backPanel);
+		BackPanels.RemoveAt (BackPanels.Count - 1);
 		if (!backPanel.gameObject.activeSelf) {
 			backPanel.gameObject.SetActive (true);
 		}
@@ -282,7 +282,7 @@ public class PanelManager : Singleton<PanelManager>
     public void BackFromSessionSetupPanel()
     {
         RectTransform backPanel = BackPanels.Last();
-        BackPanels.Remove(backPanel);
+        BackPanels.RemoveAt(BackPanels.Count - 1);
         if (!backPanel.gameObject.activeSelf)
         {
             backPanel.gameObject.SetActive(true);
@@ -666,9 +666,7 @@ public class PanelManager : Singleton<PanelManager>
                 backPanel.gameObject.SetActive(true);
             }
             CurrentPanel = backPanel;
-            // Remove deletes the first matching entry, not the last one. If the same panel appears
-            // more than once, an earlier entry is removed and the later one stays.
-            BackPanels.Remove(backPanel);
+            BackPanels.RemoveAt(BackPanels.Count - 1);
         }
     }
 }
