@@ -303,7 +303,7 @@ namespace Host
 				Kit.Add<Image>(answer);
 				var button = Kit.Add<Button>(answer);
 				int index = i;
-				button.onClick.AddListener(() => Singleton<QuestionManager>.Instance.SubmitAnswer(index));
+				button.onClick.AddListener(() => QuestionManager.Instance.SubmitAnswer(index));
 				qm.Buttons[i] = Kit.R(answer);
 				qm.Options[i] = Kit.Add<Text>(Kit.Child(answer, "Text"));
 			}

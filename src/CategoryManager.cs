@@ -316,7 +316,7 @@ using UnityEngine.UI;
             }
             else
             {
-                Singleton<GameManager>.Instance.ShowInternetError();
+                GameManager.Instance.ShowInternetError();
                 Debug.Log("Error in sending: " + request.error);
             }
         }
@@ -396,7 +396,7 @@ using UnityEngine.UI;
         // Sessions more than 60 seconds away show the "next contest" wording and may enable the ad
         // button.
         WaitText.text = session.TimeRemain > 60 ? "Next Contest Starts In" : "Trivia Starts In";
-        Button adButton = Singleton<GameManager>.Instance.LobbyAdButton.GetComponent<Button>();
+        Button adButton = GameManager.Instance.LobbyAdButton.GetComponent<Button>();
         // The ad button stays disabled for players whose saved GiveAdExperience flag is 1.
         adButton.interactable = (session.TimeRemain > 60 && PlayerPrefs.GetInt("GiveAdExperience") != 1);
         SetCategorySelectionText();

@@ -72,7 +72,7 @@ public class GlobalLeaderBoardManager : Singleton<GlobalLeaderBoardManager>
 
         // Finds the player's own row by matching field 1, the name, against Username or FirstName,
         // ignoring case.
-        var playerItem = leaderboardData.FirstOrDefault(x => string.Compare(x.Split(sep)[1].Trim(), Singleton<ProfileManager>.Instance.Username, true) == 0 || string.Compare(x.Split(sep)[1].Trim(), Singleton<ProfileManager>.Instance.FirstName, true) == 0);
+        var playerItem = leaderboardData.FirstOrDefault(x => string.Compare(x.Split(sep)[1].Trim(), ProfileManager.Instance.Username, true) == 0 || string.Compare(x.Split(sep)[1].Trim(), ProfileManager.Instance.FirstName, true) == 0);
         InitializePlayerData(sep, playerItem, PlayerInfoPanel);
 
         LeaderboardPanel.gameObject.SetActive(true);
@@ -94,7 +94,7 @@ public class GlobalLeaderBoardManager : Singleton<GlobalLeaderBoardManager>
         }
         else
         {
-            itemData.SetValues("-", Singleton<ProfileManager>.Instance.Username, StatsManager.Instance.HighScore.ToString());
+            itemData.SetValues("-", ProfileManager.Instance.Username, StatsManager.Instance.HighScore.ToString());
         }
     }
 

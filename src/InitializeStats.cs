@@ -8,7 +8,7 @@ public class InitializeStats : MonoBehaviour
     /// </summary>
     public void Awake()
         {
-        Singleton<GamesparksManager>.Instance.StillLoadingPasses = true;
+        GamesparksManager.Instance.StillLoadingPasses = true;
         GamesparksManager.StartLoading();
         }
     public void Start()
@@ -20,9 +20,9 @@ public class InitializeStats : MonoBehaviour
         {
         // The check runs once, on the first frame. If any singleton is missing, the loading state
         // is cleared at once and nothing is retried.
-        if (Singleton<RewardsPlatform>.Instance != null && StatsManager.Instance != null && Singleton<GamesparksManager>.Instance != null && Singleton<GameManager>.Instance != null)
+        if (RewardsPlatform.Instance != null && StatsManager.Instance != null && GamesparksManager.Instance != null && GameManager.Instance != null)
         {
-                Singleton<GamesparksManager>.Instance.LoadPlayerDataFromGS();
+                GamesparksManager.Instance.LoadPlayerDataFromGS();
                 // Stops this behaviour's coroutines after the load has been requested, which ends
                 // this one.
                 StopAllCoroutines();
@@ -30,7 +30,7 @@ public class InitializeStats : MonoBehaviour
         else
             {
             GamesparksManager.StopLoading();
-            Singleton<GamesparksManager>.Instance.StillLoadingPasses = false;
+            GamesparksManager.Instance.StillLoadingPasses = false;
         }
         yield return null;
         }

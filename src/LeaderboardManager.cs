@@ -122,7 +122,7 @@ public class LeaderboardManager : Singleton<LeaderboardManager>
 
         // The player's own row, matched by username ignoring case; before the first post it shows
         // "-" with the score so far.
-        var playerEntry = entries.FirstOrDefault(x => string.Compare(x.userName, Singleton<ProfileManager>.Instance.Username, true) == 0);
+        var playerEntry = entries.FirstOrDefault(x => string.Compare(x.userName, ProfileManager.Instance.Username, true) == 0);
         var playerData = PlayerInfoPanel.GetComponent<ItemData>();
         if (playerEntry != null)
         {
@@ -130,7 +130,7 @@ public class LeaderboardManager : Singleton<LeaderboardManager>
         }
         else
         {
-            playerData.SetValues("-", Singleton<ProfileManager>.Instance.Username, StatsManager.Instance.Score.ToString());
+            playerData.SetValues("-", ProfileManager.Instance.Username, StatsManager.Instance.Score.ToString());
         }
 
         LeaderboardPanel.gameObject.SetActive(true);

@@ -49,7 +49,7 @@ public class LoginManager : Singleton<LoginManager> {
     IEnumerator LoginTimeout(float time)
     {
         yield return new WaitForSeconds(time);
-        base.StopCoroutine("SendLoginInfo");
+        StopCoroutine("SendLoginInfo");
         this.InputPanel.gameObject.SetActive(true);
         this.WaitPanel.gameObject.SetActive(false);
         GamesparksManager.StopLoading();

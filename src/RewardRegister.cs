@@ -193,19 +193,19 @@ public class RewardRegister : Singleton<RewardRegister>
 	{
 		// With a rewards profile the player registers straight away; otherwise they must sign in
 		// or sign up first, and the form data is not sent on those paths.
-		if (Singleton<RewardsPlatform>.Instance.RewardsProfile != null && !string.IsNullOrEmpty(Singleton<RewardsPlatform>.Instance.RewardsProfile.RPPlayerId))
+		if (RewardsPlatform.Instance.RewardsProfile != null && !string.IsNullOrEmpty(RewardsPlatform.Instance.RewardsProfile.RPPlayerId))
 		{
 			var venueId = VenueManager.Instance.GetRegistrationVenueId();
-			model.playerId = Singleton<RewardsPlatform>.Instance.RewardsProfile.RPPlayerId;
-			StartCoroutine(Singleton<RewardsPlatform>.Instance.RegisterForRewards(model, venueId));
+			model.playerId = RewardsPlatform.Instance.RewardsProfile.RPPlayerId;
+			StartCoroutine(RewardsPlatform.Instance.RegisterForRewards(model, venueId));
 		}
 		else if (PlayerPrefs.GetString("Password").Equals("FB"))
 		{
-            StartCoroutine(Singleton<RewardsPlatform>.Instance.Signin());
+            StartCoroutine(RewardsPlatform.Instance.Signin());
 		}
 		else
 		{
-            StartCoroutine(Singleton<RewardsPlatform>.Instance.SignUp());
+            StartCoroutine(RewardsPlatform.Instance.SignUp());
 		}
 	}
 

@@ -217,7 +217,7 @@ public class RewardsManager : Singleton<RewardsManager>
 			if (String.IsNullOrEmpty(serverId))
 				return;
 			var request = new RedeemStarsRequest(currentReward.playerId, currentReward.venueId, currentReward.rewardId, serverId);
-            StartCoroutine(Singleton<RewardsPlatform>.Instance.RedeemStars(request));
+            StartCoroutine(RewardsPlatform.Instance.RedeemStars(request));
         });
 
 		PanelManager.Instance.ShowRedeemPanel();

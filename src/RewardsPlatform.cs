@@ -23,10 +23,10 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 		Debug.Log("SIgnup rewards");
 		GamesparksManager.StartLoading();
 		// Create Json for request
-		Debug.Log("signing for rewards with email ID with ID "+Singleton<ProfileManager>.Instance.Email);
-		SignUpModel model = new SignUpModel(Singleton<ProfileManager>.Instance.Email,
-			Singleton<ProfileManager>.Instance.Username,
-			Singleton<ProfileManager>.Instance.FirstName);
+		Debug.Log("signing for rewards with email ID with ID "+ProfileManager.Instance.Email);
+		SignUpModel model = new SignUpModel(ProfileManager.Instance.Email,
+			ProfileManager.Instance.Username,
+			ProfileManager.Instance.FirstName);
 
 		System.Text.Encoding encoding = new System.Text.UTF8Encoding ();
 		string json = JsonMapper.ToJson(model);
@@ -44,7 +44,7 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 			RewardsGSModel modelResponse = new RewardsGSModel (response);
 			SetRPModel(modelResponse);
 			// Save data on Gamesparks
-			Singleton<GamesparksManager>.Instance.UpdateProfile(false);
+			GamesparksManager.Instance.UpdateProfile(false);
 		}
 		else {
 			Debug.Log(request.error);
@@ -59,7 +59,7 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 	public IEnumerator Signin() {
 		Debug.Log("Rewards Signin");
 		RewardsLoginModel model = new RewardsLoginModel (
-			Singleton<ProfileManager>.Instance.Email, 
+			ProfileManager.Instance.Email, 
 			"YOUR_REWARDS_APP_ID");
 
 		WWWForm form = new WWWForm ();
@@ -87,7 +87,7 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 				Debug.Log ("email: " + response1.email);
 				RewardsGSModel response = new RewardsGSModel (response1);
 				SetRPModel(response);
-				Singleton<GamesparksManager>.Instance.UpdateProfile(false);
+				GamesparksManager.Instance.UpdateProfile(false);
 			} else if (request.error.Contains ("404")) {
 				Debug.Log("response: " + request.text);
 				StartCoroutine(SignUp());
@@ -136,9 +136,9 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 
 		Debug.Log ("RedeemStars Response: " + request.text);
 		if (string.IsNullOrEmpty (request.error) && request.isDone) {
-			Singleton<GooglePlayGamesManager>.Instance.UnlockAchievement("YOUR_REDEEM_ACHIEVEMENT_ID");
+			GooglePlayGamesManager.Instance.UnlockAchievement("YOUR_REDEEM_ACHIEVEMENT_ID");
 			RedeemStarsResponse response = JsonMapper.ToObject<RedeemStarsResponse> (request.text);
-			Singleton<PanelManager>.Instance.ShowRewardLabelPanel(response.posRewardId.ToString());
+			PanelManager.Instance.ShowRewardLabelPanel(response.posRewardId.ToString());
 		} else if (request.error.Contains("500")) {
 			Debug.Log("Redeem Limit Exceeded");
 		}else {
@@ -220,7 +220,7 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 					x.playerId = RewardsProfile.RPPlayerId;
 				});
 			}
-			Singleton<RewardsManager>.Instance.AddPotentialRewards(rewards);
+			RewardsManager.Instance.AddPotentialRewards(rewards);
 		} else {
 			Debug.Log(request.error);
 		}
@@ -245,14 +245,14 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 
 
 		if (string.IsNullOrEmpty (request.error) && request.isDone && !request.text.Contains("message")) {
-			Singleton<GooglePlayGamesManager>.Instance.UnlockAchievement("YOUR_REGISTER_ACHIEVEMENT_ID");
+			GooglePlayGamesManager.Instance.UnlockAchievement("YOUR_REGISTER_ACHIEVEMENT_ID");
 			RegisterResponse response = JsonMapper.ToObject<RegisterResponse> (request.text);
 			response.IsRewardRegComplete = true;
 			AddRegistrationInfo(response);
-			Singleton<ProfileManager>.Instance.UpdateProfile(response);
-			Singleton<GamesparksManager>.Instance.UpdateProfileAndRestart();
+			ProfileManager.Instance.UpdateProfile(response);
+			GamesparksManager.Instance.UpdateProfileAndRestart();
 		} else {
-			Singleton<GameManager>.Instance.ShowInternetError();
+			GameManager.Instance.ShowInternetError();
 			Debug.Log(string.Format("Error : {0}, Message : {1}",
 				string.IsNullOrEmpty(request.error) ? "None" : request.error, 
 				string.IsNullOrEmpty(request.text) ? "None" : request.text));
@@ -289,7 +289,7 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 			}
 
 			//Add to rewards manager
-			Singleton<RewardsManager>.Instance.AddPlayerRewards(rewards);
+			RewardsManager.Instance.AddPlayerRewards(rewards);
 
 			switch (type) {
 			case RewardType.all:
@@ -380,7 +380,7 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 			return veneueStars;
 		}
 
-		List<VenuesResponse> venues = Singleton<VenueManager>.Instance.GetAllVenues();
+		List<VenuesResponse> venues = VenueManager.Instance.GetAllVenues();
 
 		stars.ForEach(x => {
 			if (venues != null && venues.Any(y => y.venueId == x.venueId)) {
@@ -404,9 +404,9 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 
 	#region REWARD_MODEL
 	public void CloseRedeemPanel() {
-		string rewardId = Singleton<PanelManager>.Instance.RedeemRewardPanel.Find("RedeemRewardPanel/WhitePanel/RewardLabel/RewardIdLabel").GetComponent<Text>().text;
+		string rewardId = PanelManager.Instance.RedeemRewardPanel.Find("RedeemRewardPanel/WhitePanel/RewardLabel/RewardIdLabel").GetComponent<Text>().text;
 		if (string.IsNullOrEmpty(rewardId)) {
-			Singleton<PanelManager>.Instance.RedeemRewardPanel.gameObject.SetActive(false);
+			PanelManager.Instance.RedeemRewardPanel.gameObject.SetActive(false);
 		} else {
 			StartCoroutine(GetStars());
 		}
@@ -430,11 +430,11 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 		Dictionary<string, object> data = new Dictionary<string, object>();
 		data.Add("RPModel", profile);
 
-		Singleton<GamesparksManager>.Instance.UpdateJsonSet(data);
+		GamesparksManager.Instance.UpdateJsonSet(data);
 	}
 
 	private void LoadRewardsModelFromGS() {
-		GameSparks.Core.GSData data = Singleton<GamesparksManager>.Instance.GSProfile;
+		GameSparks.Core.GSData data = GamesparksManager.Instance.GSProfile;
 		string profile = "RPModel";
 
 		if (!data.ContainsKey(profile) || string.IsNullOrEmpty(data.GetString(profile))) {
@@ -463,7 +463,7 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 	}
 
 	private void LoadVenueRegInfoFromGS() {
-		GameSparks.Core.GSData data = Singleton<GamesparksManager>.Instance.GSProfile;
+		GameSparks.Core.GSData data = GamesparksManager.Instance.GSProfile;
 		string profile = "VenuesRegisterInfo";
 
 		if (!data.ContainsKey(profile) || string.IsNullOrEmpty(data.GetString(profile))) {
@@ -492,7 +492,7 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 		Dictionary<string, object> data = new Dictionary<string, object>();
 		data.Add("VenuesRegisterInfo", profile);
 
-		Singleton<GamesparksManager>.Instance.UpdateJsonSet(data);
+		GamesparksManager.Instance.UpdateJsonSet(data);
 	}
 	#endregion
 

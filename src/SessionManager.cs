@@ -51,7 +51,7 @@ public class SessionManager : Singleton<SessionManager>
     /// </summary>
     public void FindSession()
     {
-        Singleton<CategoryManager>.Instance.ClearSelectedCategories();
+        CategoryManager.Instance.ClearSelectedCategories();
         SetupSession();
     }
 
@@ -61,16 +61,16 @@ public class SessionManager : Singleton<SessionManager>
     public void SetupSession()
     {
         //Clear all existing session data
-        Singleton<CategoryManager>.Instance.ClearAll();
+        CategoryManager.Instance.ClearAll();
 
         //Stop all coroutines
         StopAllCoroutines();
         // The other managers' coroutines are stopped too. Their pending fetches and timers belong
         // to the previous session and would otherwise write into the new one.
-        Singleton<CategoryManager>.Instance.StopAllCoroutines();
-        Singleton<QuestionManager>.Instance.StopAllCoroutines();
+        CategoryManager.Instance.StopAllCoroutines();
+        QuestionManager.Instance.StopAllCoroutines();
         StatsManager.Instance.StopAllCoroutines();
-        Singleton<GameManager>.Instance.StopAllCoroutines();
+        GameManager.Instance.StopAllCoroutines();
 
         // A player with zero or fewer passes cannot join. In that case the method returns with the
         // old session data already cleared and the panels left as they were.
@@ -91,10 +91,10 @@ public class SessionManager : Singleton<SessionManager>
         // CategoryManager's callbacks to move the player away from it.
         fetchRoutine = StartCoroutine(FetchSession());
 
-        Singleton<GameManager>.Instance.StartPanel.gameObject.SetActive(false);
-        Singleton<GameManager>.Instance.SetupPanel.gameObject.SetActive(false);
-        Singleton<VenueManager>.Instance.VenueSelectPanel.gameObject.SetActive(false);
-        Singleton<GameManager>.Instance.WaitPanel.gameObject.SetActive(true);
+        GameManager.Instance.StartPanel.gameObject.SetActive(false);
+        GameManager.Instance.SetupPanel.gameObject.SetActive(false);
+        VenueManager.Instance.VenueSelectPanel.gameObject.SetActive(false);
+        GameManager.Instance.WaitPanel.gameObject.SetActive(true);
     }
 
     /// <summary>
@@ -103,7 +103,7 @@ public class SessionManager : Singleton<SessionManager>
     public IEnumerator FetchSession()
     {
         yield return FetchSession("http://venue.trivia-backend.example/fetchSession_1.php", "SessionId", GetSessionCode(),
-            Singleton<CategoryManager>.Instance.OnInternetError, Singleton<CategoryManager>.Instance.OnSessionNotFound, null);
+            CategoryManager.Instance.OnInternetError, CategoryManager.Instance.OnSessionNotFound, null);
     }
 
     /// <summary>
@@ -119,7 +119,7 @@ public class SessionManager : Singleton<SessionManager>
     private IEnumerator FetchSession(string url, string parameterName, string parameterValue, Action onInternetError, Action onSessionError, Action onSuccess = null)
     {
         //Get categories first
-        StartCoroutine(Singleton<CategoryManager>.Instance.FetchCategories());
+        StartCoroutine(CategoryManager.Instance.FetchCategories());
 
         //Store request start time for internet speed latency consideration
         float requestStartTime = Time.realtimeSinceStartup;
@@ -128,7 +128,7 @@ public class SessionManager : Singleton<SessionManager>
         WWWForm form = new WWWForm();
         // The server identifies the player by Username alongside the code or venue ID. The "Json"
         // field asks for a JSON body, which SetSessionObject parses.
-        form.AddField("Username", Singleton<ProfileManager>.Instance.Username);
+        form.AddField("Username", ProfileManager.Instance.Username);
         form.AddField(parameterName, parameterValue);
         form.AddField("Json", "Json");
 
@@ -158,13 +158,13 @@ public class SessionManager : Singleton<SessionManager>
                 SetSessionObject(www.text);
 
                 //Update contest images according to the new venue
-                Singleton<VenueManager>.Instance.SetVenueImages(CurrentSession.VenueID);
+                VenueManager.Instance.SetVenueImages(CurrentSession.VenueID);
 
                 Debug.Log("ShortName: " + CurrentSession.ShortName);
-                Singleton<ProfileManager>.Instance.SaveVenueShortNameToGS(CurrentSession.ShortName);
-                Singleton<CategoryManager>.Instance.OnSessionFound(CurrentSession);
+                ProfileManager.Instance.SaveVenueShortNameToGS(CurrentSession.ShortName);
+                CategoryManager.Instance.OnSessionFound(CurrentSession);
                 
-                Singleton<GameManager>.Instance.SetTriviaNight(CurrentSession.IsTriviaNight);
+                GameManager.Instance.SetTriviaNight(CurrentSession.IsTriviaNight);
 
                 // The timer starts only after CurrentSession is set and the categories have been
                 // handed over, so a fetch near the five-second mark sees the complete session.
@@ -196,7 +196,7 @@ public class SessionManager : Singleton<SessionManager>
     public void FindSessionByVenueId(string venueId, Action onFailed)
     {
         //Clear all existing session data
-        Singleton<CategoryManager>.Instance.ClearAll();
+        CategoryManager.Instance.ClearAll();
 
         int numberOfPlays = StatsManager.Instance.GamePasses;
 
@@ -206,10 +206,10 @@ public class SessionManager : Singleton<SessionManager>
             // onFailed handler covers both network and not-found failures.
             Action onSuccess = () =>
             {
-                Singleton<GameManager>.Instance.StartPanel.gameObject.SetActive(false);
-                Singleton<GameManager>.Instance.SetupPanel.gameObject.SetActive(false);
-                Singleton<VenueManager>.Instance.VenueSelectPanel.gameObject.SetActive(false);
-                Singleton<GameManager>.Instance.WaitPanel.gameObject.SetActive(true);
+                GameManager.Instance.StartPanel.gameObject.SetActive(false);
+                GameManager.Instance.SetupPanel.gameObject.SetActive(false);
+                VenueManager.Instance.VenueSelectPanel.gameObject.SetActive(false);
+                GameManager.Instance.WaitPanel.gameObject.SetActive(true);
             };
 
             if (fetchRoutine != null) StopCoroutine(fetchRoutine);
@@ -236,7 +236,7 @@ public class SessionManager : Singleton<SessionManager>
 
         while (timer > 0)
         {
-            Singleton<GameManager>.Instance.WaitTime.text = Utility.GetTimeInMinutesSeconds(timer);
+            GameManager.Instance.WaitTime.text = Utility.GetTimeInMinutesSeconds(timer);
             // Time.deltaTime is used, so the countdown follows frame time and pauses or slows with
             // Time.timeScale. Only the starting value comes from the server.
             timer -= Time.deltaTime;
@@ -247,11 +247,11 @@ public class SessionManager : Singleton<SessionManager>
             // it.
             if ((timer <= 5f) && (!fetchCalled))
             {
-                Singleton<CategoryManager>.Instance.CloseCategoryVoting();
+                CategoryManager.Instance.CloseCategoryVoting();
 
                 fetchCalled = true;
 
-                Singleton<GameManager>.Instance.StartFetchQuestions(timer);
+                GameManager.Instance.StartFetchQuestions(timer);
             }
             yield return new WaitForEndOfFrame();
         }

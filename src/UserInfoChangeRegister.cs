@@ -143,16 +143,16 @@ public class UserInfoChangeRegister : Singleton<UserInfoChangeRegister> {
     /// </summary>
     public void InitializeFromPrefs()
     {
-        UserName.SetValue(Utility.GetValidString(Singleton<ProfileManager>.Instance.Username));
-        FirstName.SetValue(Utility.GetValidString(Singleton<ProfileManager>.Instance.FirstName));
-        LastName.SetValue(Utility.GetValidString(Singleton<ProfileManager>.Instance.LastName));
-        MobileNum.SetValue(Utility.GetValidString(Singleton<ProfileManager>.Instance.MobileNumber));
-        Birthdate.SetValue(Utility.GetValidString(Singleton<ProfileManager>.Instance.BirthDateMonth));
-        Email.SetValue(Utility.GetValidString(Singleton<ProfileManager>.Instance.Email));
-        Age.SetValue(Utility.GetValidString(Singleton<ProfileManager>.Instance.Age));
-        if (!string.IsNullOrEmpty(Singleton<ProfileManager>.Instance.Gender))
+        UserName.SetValue(Utility.GetValidString(ProfileManager.Instance.Username));
+        FirstName.SetValue(Utility.GetValidString(ProfileManager.Instance.FirstName));
+        LastName.SetValue(Utility.GetValidString(ProfileManager.Instance.LastName));
+        MobileNum.SetValue(Utility.GetValidString(ProfileManager.Instance.MobileNumber));
+        Birthdate.SetValue(Utility.GetValidString(ProfileManager.Instance.BirthDateMonth));
+        Email.SetValue(Utility.GetValidString(ProfileManager.Instance.Email));
+        Age.SetValue(Utility.GetValidString(ProfileManager.Instance.Age));
+        if (!string.IsNullOrEmpty(ProfileManager.Instance.Gender))
         {
-            Gender.SelectValue(Singleton<ProfileManager>.Instance.Gender);
+            Gender.SelectValue(ProfileManager.Instance.Gender);
         }
     }
 
@@ -217,7 +217,7 @@ public class UserInfoChangeRegister : Singleton<UserInfoChangeRegister> {
     void SendRegisterInfo(UserInfoChangeRequest model)
 	{
         GamesparksManager.StartLoading();
-		Singleton<GamesparksManager>.Instance.UpdateUserInformation(model);
+		GamesparksManager.Instance.UpdateUserInformation(model);
         GamesparksManager.StopLoading();
 	}
 

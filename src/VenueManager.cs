@@ -94,7 +94,7 @@ public class VenueManager : Singleton<VenueManager>
             PlayerPrefs.SetString("PlayerHomeVenue", venues.FirstOrDefault().description);
             var data = new Dictionary<string, object>();
             data.Add("PlayerHomeVenue", PlayerPrefs.GetString("PlayerHomeVenue"));
-            Singleton<GamesparksManager>.Instance.UpdateJsonSet(data, null, null);
+            GamesparksManager.Instance.UpdateJsonSet(data, null, null);
         }
     }
 
