@@ -89,10 +89,10 @@ public class QuestionManager : Singleton<QuestionManager>
 		}
 	}
 
-	public void AddSecondsToTimer(double val)
+	public void AddSecondsToTimer(double seconds)
 	{
 		Debug.Log("AddSecondsToTimer");
-		Debug.Log("timer " + Timer + "val " + val);
+		Debug.Log("timer " + Timer + "seconds " + seconds);
 
 		// Only a CheckAnswer still pending is run or moved: once it has run, or a single-player
 		// answer was marked at once, the question is not checked again.
@@ -101,9 +101,9 @@ public class QuestionManager : Singleton<QuestionManager>
 		// Adding time that runs past the question's end closes this question and carries the
 		// remainder into the next ones through this method again, which moves the next
 		// question's check too.
-		if (Timer + (float)val >= 17f)
+		if (Timer + (float)seconds >= QuestionTime)
 		{
-			float resrestoftime = 17f - Timer;
+			float restOfTime = QuestionTime - Timer;
 
 			// Positions 2, 5 and 8 end a block of three questions, so the carried time ends the
 			// round with a restart.
@@ -119,7 +119,7 @@ public class QuestionManager : Singleton<QuestionManager>
 				if (checkPending)
 					CheckAnswer();
 				LoadNextQuestion();
-				AddSecondsToTimer((float)val - resrestoftime);
+				AddSecondsToTimer((float)seconds - restOfTime);
 			}
 		}
 		else if (checkPending)
@@ -127,11 +127,11 @@ public class QuestionManager : Singleton<QuestionManager>
 			// The pending CheckAnswer was set for the old Timer; it is rescheduled so it still
 			// fires at the 15 s mark, e.g. Timer 4 + 6 s gives a call in 15 - 10 = 5 s.
 			CancelInvoke("CheckAnswer");
-			Timer += (float)val;
+			Timer += (float)seconds;
 			Invoke("CheckAnswer", 15 - Timer);
 		}
 		else
-			Timer += (float)val;
+			Timer += (float)seconds;
 	}
 
 	public void Update()
@@ -184,9 +184,9 @@ public class QuestionManager : Singleton<QuestionManager>
 		ShowQuestion();
 		Debug.Log("showing first ques..." + currentQuestion);
 		if (GameManager.GameMode == GameMode.Single )
-			Invoke("CheckAnswer", 15f);
+			Invoke("CheckAnswer", TimeManager.ShowSingleAnswerInSeconds);
 		else
-			Invoke("CheckAnswer", 15f);
+			Invoke("CheckAnswer", TimeManager.ShowSessionAnswerInSeconds);
 	}
 
 
@@ -347,7 +347,7 @@ public class QuestionManager : Singleton<QuestionManager>
 	public bool SinglePlayerCheckAnswer(int optionIndex)
 	{
 		if (GameManager.GameMode == GameMode.Single)
-			Invoke("SinglePlayerNextQuestion", 2f);
+			Invoke("SinglePlayerNextQuestion", TimeManager.ShowRightAnswerForSeconds);
 
 		if (string.Compare (userAnswer, currentRightAnswer, true) == 0) {
 			IncreamentRightAnswerCount();
@@ -373,7 +373,7 @@ public class QuestionManager : Singleton<QuestionManager>
 
 		if (GameManager.GameMode == GameMode.Single)
 		{
-			Invoke("SinglePlayerNextQuestion", 2f);
+			Invoke("SinglePlayerNextQuestion", TimeManager.ShowRightAnswerForSeconds);
 		}
 
 		if (string.Compare (userAnswer, currentRightAnswer, true) == 0) {
