@@ -340,32 +340,32 @@ public class GameManager : Singleton<GameManager>
     {
         WWWForm form = new WWWForm();
         form.AddField("Json", "Json");
-        WWW url;
+        WWW request;
         if (mode == GameMode.Single)
         {
-            url = new WWW("http://quiz-host.example/endless.php", form);
+            request = new WWW("http://quiz-host.example/endless.php", form);
             // The session leaderboard button is usable only in session play.
             SessionLbButton.interactable = false;
         }
         else
         {
             form.AddField("SessionID", SessionManager.CurrentSession.SessionId);
-            url = new WWW("http://quiz-host.example/fetchQuestions.php", form);
+            request = new WWW("http://quiz-host.example/fetchQuestions.php", form);
             SessionLbButton.interactable = true;
         }
 
-        yield return url;
-        if (url.isDone && string.IsNullOrEmpty(url.error))
+        yield return request;
+        if (request.isDone && string.IsNullOrEmpty(request.error))
         {
-            Debug.Log("Request Sent Successfully: " + url.text);
+            Debug.Log("Request Sent Successfully: " + request.text);
             QuestionManager.Instance.ResetList();
-            FormatQuestions(url.text);
+            FormatQuestions(request.text);
         }
-        else if (!string.IsNullOrEmpty(url.error))
+        else if (!string.IsNullOrEmpty(request.error))
         {
             ShowInternetError();
             ConnectText.text = conErrorText;
-            Debug.Log("Error while fetching questions: " + url.error);
+            Debug.Log("Error while fetching questions: " + request.error);
         }
 
         // The wait advances by scaled deltaTime each frame, so it does not progress while
@@ -437,8 +437,8 @@ public class GameManager : Singleton<GameManager>
     {
         ShareImage.Instance.shareImage("I just played Smash Trivia at " + SessionManager.CurrentSession.ShortName + " and scored " + StatsManager.Instance.Score + ".  Think you’re smarter than me? Let’s play and see. There are Rewards and it’s all FREE!");
     }
-    DateTime old;
-    DateTime now;
+    DateTime pauseTime;
+    DateTime resumeTime;
 
 
     /// <summary>
@@ -449,7 +449,7 @@ public class GameManager : Singleton<GameManager>
     {
         if (pauseStatus)
         {
-            old = System.DateTime.Now;
+            pauseTime = System.DateTime.Now;
 
         }
 
@@ -457,10 +457,10 @@ public class GameManager : Singleton<GameManager>
         {
             Debug.Log("State : " + GameState);
 
-            now = System.DateTime.Now;
+            resumeTime = System.DateTime.Now;
             // Wall-clock seconds spent paused, e.g. a pause at 10:00:00 and a resume at 10:00:25
             // give 25.
-            var diff = (now - old).TotalSeconds;
+            var diff = (resumeTime - pauseTime).TotalSeconds;
             Debug.Log("diff " + diff);
             switch (GameState)
             {
@@ -514,8 +514,8 @@ public class GameManager : Singleton<GameManager>
     /// </summary>
     IEnumerator hideSessionLobby()
     {
-        yield return new WaitForSeconds(15);
-        Debug.Log("hideSessionLobby without interpt");
+        yield return new WaitForSeconds(TimeManager.SessionLobbyInSeconds);
+        Debug.Log("hideSessionLobby without interrupt");
         HideSessionLobby();
         QuestionManager.Instance.LoadNextQuestion();
     }
@@ -523,27 +523,27 @@ public class GameManager : Singleton<GameManager>
     /// Same as hideSessionLobby but with a given delay. Used to end a lobby that a pause has
     /// shortened.
     /// </summary>
-    public IEnumerator hideSessionLobbyWithIntreppt(float val)
+    public IEnumerator hideSessionLobbyWithInterrupt(float delay)
     {
 
-        yield return new WaitForSeconds(val);
-        Debug.Log("hideSessionLobby with interpt");
+        yield return new WaitForSeconds(delay);
+        Debug.Log("hideSessionLobby with interrupt");
         HideSessionLobby();
         QuestionManager.Instance.LoadNextQuestion();
     }
 
     /// <summary>
-    /// Applies val paused seconds to the lobby. If they exceed the time left, the lobby ends now
+    /// Applies the paused seconds to the lobby. If they exceed the time left, the lobby ends now
     /// and the excess goes to the question timer: with 4 left and 10 paused, 6 seconds go to the
     /// question timer. Otherwise the pending lobby end is rescheduled at the reduced time.
     /// </summary>
-    public void AddSecondsToLobby(double val)
+    public void AddSecondsToLobby(double seconds)
     {
-        Debug.Log("lobbyTimer " + lobbyTimer + "val " + val);
-        if (lobbyTimer - (float)val < 0)
+        Debug.Log("lobbyTimer " + lobbyTimer + "seconds " + seconds);
+        if (lobbyTimer - (float)seconds < 0)
         {
             Debug.Log("Not Stopped");
-            float StartTimerWith = (float)val - lobbyTimer;
+            float StartTimerWith = (float)seconds - lobbyTimer;
             lobbyTimer = 0;
             // Stops every coroutine on this component, not only the lobby ones.
             StopAllCoroutines();
@@ -560,8 +560,8 @@ public class GameManager : Singleton<GameManager>
             {
                 StopCoroutine(tempLobby);
             }
-            lobbyTimer -= (float)val;
-            tempLobby = StartCoroutine(hideSessionLobbyWithIntreppt(lobbyTimer));
+            lobbyTimer -= (float)seconds;
+            tempLobby = StartCoroutine(hideSessionLobbyWithInterrupt(lobbyTimer));
         }
     }
 
@@ -569,9 +569,9 @@ public class GameManager : Singleton<GameManager>
     {
         StopAllCoroutines();
     }
-    public void HideLobbyIE(float val)
+    public void HideLobbyIE(float delay)
     {
-        StartCoroutine(hideSessionLobbyWithIntreppt(val));
+        StartCoroutine(hideSessionLobbyWithInterrupt(delay));
     }
 
     public void ExitGame()
@@ -642,7 +642,7 @@ public class GameManager : Singleton<GameManager>
 
     public void SetLobbyTimers()
     {
-        lobbyTimer = totalLobbyTime = 15;
+        lobbyTimer = totalLobbyTime = TimeManager.SessionLobbyInSeconds;
     }
 
     public void OpenLink(string link)
