@@ -202,7 +202,7 @@ public class ForgotPasswordHandler : Singleton<ForgotPasswordHandler>
 
             //SMTP host, port and password from the SMTP_HOST, SMTP_PORT and SMTP_PASSWORD settings, gmail by default
             string fromEmail = "noreply@mailer.example";
-            string alsoFromEmail = Environment.GetEnvironmentVariable("SMTP_PASSWORD") ?? "YOUR_SMTP_PASSWORD";
+            string fromPassword = Environment.GetEnvironmentVariable("SMTP_PASSWORD") ?? "YOUR_SMTP_PASSWORD";
             using MailMessage mail = new MailMessage(fromEmail, toEmail);
             using SmtpClient client = new SmtpClient(Environment.GetEnvironmentVariable("SMTP_HOST") ?? "smtp.gmail.com", int.Parse(Environment.GetEnvironmentVariable("SMTP_PORT") ?? "587"));
 
@@ -210,7 +210,7 @@ public class ForgotPasswordHandler : Singleton<ForgotPasswordHandler>
             mail.Body = string.Format("Your security key to reset password for username {0} is : {1}", username, generatedKey);
             client.DeliveryMethod = SmtpDeliveryMethod.Network;
             client.UseDefaultCredentials = false;
-            client.Credentials = new NetworkCredential(fromEmail, alsoFromEmail);
+            client.Credentials = new NetworkCredential(fromEmail, fromPassword);
             client.EnableSsl = true;
             ServicePointManager.ServerCertificateValidationCallback =
                 delegate (object s, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)

@@ -213,12 +213,12 @@ public class ProfileManager : Singleton<ProfileManager>
 			}
 
 			Rect textureRect = new Rect(0, 0, texFromResources.width, texFromResources.height);
-			Sprite texture = Sprite.Create(texFromResources, textureRect, new Vector2(0, 0));
-			ProfileImage.sprite = texture;
-			LBProfileImage.sprite = texture;
-			WProfileImage.sprite = texture;
-			MenuProfileImage.sprite = texture;
-			RewardsImage.sprite = texture;
+			Sprite avatarSprite = Sprite.Create(texFromResources, textureRect, new Vector2(0, 0));
+			ProfileImage.sprite = avatarSprite;
+			LBProfileImage.sprite = avatarSprite;
+			WProfileImage.sprite = avatarSprite;
+			MenuProfileImage.sprite = avatarSprite;
+			RewardsImage.sprite = avatarSprite;
 
 			// Opaque white tint, so the sprite shows with its own colours.
 			Color _color = new Color(1, 1, 1, 1);
@@ -540,8 +540,8 @@ public class ProfileManager : Singleton<ProfileManager>
 		string key = "PlayerUsername";
 		if (gsProfile.ContainsKey(key))
 		{
-			string Lastname = gsProfile.GetString(key);
-			SetUserName(Lastname);
+			string username = gsProfile.GetString(key);
+			SetUserName(username);
 		}
 	}
 

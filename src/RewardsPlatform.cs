@@ -82,11 +82,11 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 
 			if (string.IsNullOrEmpty (request.error)) {
 				Debug.Log("already contains");
-				SignUpResponse response1 = JsonMapper.ToObject<SignUpResponse>(request.text);
-				Debug.Log ("displayname: " + response1.displayName);
-				Debug.Log ("email: " + response1.email);
-				RewardsGSModel response = new RewardsGSModel (response1);
-				SetRPModel(response);
+				SignUpResponse response = JsonMapper.ToObject<SignUpResponse>(request.text);
+				Debug.Log ("displayname: " + response.displayName);
+				Debug.Log ("email: " + response.email);
+				RewardsGSModel modelResponse = new RewardsGSModel (response);
+				SetRPModel(modelResponse);
 				GamesparksManager.Instance.UpdateProfile(false);
 			} else if (request.error.Contains ("404")) {
 				Debug.Log("response: " + request.text);
@@ -374,10 +374,10 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 	}
 
 	private List<VenueStars> GetVenueStarsFromRPUpdate(List<StarResponse> stars) {
-		List<VenueStars> veneueStars = new List<VenueStars>();
+		List<VenueStars> venueStars = new List<VenueStars>();
 
 		if (stars == null || stars.Count <= 0) {
-			return veneueStars;
+			return venueStars;
 		}
 
 		List<VenuesResponse> venues = VenueManager.Instance.GetAllVenues();
@@ -386,12 +386,12 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 			if (venues != null && venues.Any(y => y.venueId == x.venueId)) {
 				VenuesResponse venue = venues.FirstOrDefault(y => y.venueId == x.venueId);
 				VenueStars venueStar = new VenueStars(venue.description, x);
-				veneueStars.Add(venueStar);
+				venueStars.Add(venueStar);
 			}
 		});
 
 
-		return veneueStars;
+		return venueStars;
 	}
 
 	public bool IsRewardRegComplete(string venueId) {
