@@ -336,8 +336,6 @@ public class StatsManager : Singleton<StatsManager>
     public bool AwardStars(VenuesResponse currentVenue)
     {
 
-        var gameCount = SessionDetails.Where(x => Utility.AreDatePartsEqual(DateTime.Now, x.Date) && x.Mode == GameMode.Venue).ToList();
-
         // Is max star count for this venue exceeded?
         if (SessionDetails.Count(x => Utility.AreDatePartsEqual(DateTime.Now, x.Date) && x.Mode == GameMode.Venue && x.VenueId == currentVenue.venueId) >=
             currentVenue.MaxStarsPerDay + 1)
@@ -442,9 +440,8 @@ public class StatsManager : Singleton<StatsManager>
     /// <param name="stars">Stars.</param>
     private void SetXPText(int rewardXP, int stars)
     {
-        // Reading the ad flag also clears it, along with the accumulated ad XP, so each reward
-        // screen shows an ad bonus only once.
-        bool IsAdBonusAwarded = PlayerPrefs.HasKey("GiveAdExperience") && PlayerPrefs.GetInt("GiveAdExperience") == 1;
+        // The ad flag is cleared along with the accumulated ad XP, so each reward screen shows an
+        // ad bonus only once.
         StarText.text = string.Format("+{0}", stars);
         EndGameRewardXPText.text = string.Format("+{0}", rewardXP);
         AdBonusText.text = string.Format("+{0}", adXpAccumalated);
@@ -855,12 +852,7 @@ public class StatsManager : Singleton<StatsManager>
 
     public void SaveVenueStarsToGS()
     {
-        string serialized = string.Empty;
-        List<VenueStars> venueStars = new List<VenueStars>();
-
-        venueStars = this.VenueStars;
-
-        serialized = JsonMapper.ToJson(venueStars);
+        string serialized = JsonMapper.ToJson(this.VenueStars);
 
         Dictionary<string, object> data = new Dictionary<string, object>();
         data.Add("VenueStars", serialized);
@@ -998,14 +990,14 @@ public class StatsManager : Singleton<StatsManager>
     /// <summary>
     /// Checks the leap year.
     /// </summary>
-    /// <param name="num">Num.</param>
-    private bool checkLeapYear(int num)
+    /// <param name="year">Year.</param>
+    private bool checkLeapYear(int year)
     {
         // A year is a leap year when it divides by 4, except century years, which must also divide
         // by 400. For example, 2000 is a leap year and 1900 is not.
-        if (num % 4 == 0 && num % 100 == 0)
+        if (year % 4 == 0 && year % 100 == 0)
         {
-            if (num % 400 == 0)
+            if (year % 400 == 0)
             {
                 return true;
             }
@@ -1016,19 +1008,15 @@ public class StatsManager : Singleton<StatsManager>
         }
         else
         {
-            return num % 4 == 0;
+            return year % 4 == 0;
         }
     }
    /// <summary>
    /// Returns the no of days in the Month
    /// </summary>
    /// <param name="month">Month.</param>
-   /// <param name="val">If set to <c>true</c> value.</param>
-    private int ReturnDaysInMonths(int month, bool val){
-        int val31 = 31;
-        int val30 = 30;
-        int val28 = 28;
-        int val29 = 29;
+   /// <param name="isLeapYear">If set to <c>true</c>, February has 29 days.</param>
+    private int ReturnDaysInMonths(int month, bool isLeapYear){
         int returnVal = 0;
         switch (month){
             case 1:
@@ -1037,17 +1025,17 @@ public class StatsManager : Singleton<StatsManager>
             case 7:
             case 8:
             case 10:
-            case 12: returnVal = val31;
+            case 12: returnVal = 31;
                 break;
             case 4:
             case 6: 
             case 9:
-            case 11: returnVal = val30;
+            case 11: returnVal = 30;
                 break;
-            case 2:  if(val){
-                        returnVal = val29;
+            case 2:  if(isLeapYear){
+                        returnVal = 29;
                      }else{
-                        returnVal = val28;
+                        returnVal = 28;
                      }
                 break;
         }
@@ -1239,9 +1227,7 @@ public class StatsManager : Singleton<StatsManager>
 
         if (data.ContainsKey(key))
         {
-            var playerLevelObj = data.GetInt(key);
-            var playerLevel = (int)playerLevelObj;
-            this.PlayerLevel = playerLevel;
+            this.PlayerLevel = (int)data.GetInt(key);
         }
     }
 
