@@ -41,7 +41,7 @@ using UnityEngine.UI;
         /// <summary>
         /// A player votes for at most this many categories per contest.
         /// </summary>
-        private const int maximumSelectedCategoris = 2;
+        private const int maximumSelectedCategories = 2;
         #endregion
         private RectTransform categoryPrefab;
         List<RectTransform> categoryPrefabs = new List<RectTransform>();
@@ -66,7 +66,7 @@ using UnityEngine.UI;
             categorySprites = new List<CategoryButton>();
             categoryPrefab = Resources.Load<RectTransform>("Prefabs/CategoryPrefab");
             isVotingClosed = false;
-            SetCategorySelectionText(2);
+            SetCategorySelectionText(maximumSelectedCategories);
             SelectedCategories = new List<int>();
         }
 
@@ -156,7 +156,7 @@ using UnityEngine.UI;
                         Texture2D tex = www.texture;
                         Sprite crSprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0, 0));
                         categorySprite.NormalSprite = crSprite;
-                        byte[] textureBytes = Utility.GetBytesFromTextur(tex);
+                        byte[] textureBytes = Utility.GetBytesFromTexture(tex);
                         FileManager.SaveCategoryImage(categorySprite.Category, textureBytes);
                     }
                 }
@@ -180,7 +180,7 @@ using UnityEngine.UI;
                         Texture2D tex = www.texture;
                         Sprite crSprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0, 0));
                         categorySprite.SelectedSprite = crSprite;
-                        byte[] textureBytes = Utility.GetBytesFromTextur(tex);
+                        byte[] textureBytes = Utility.GetBytesFromTexture(tex);
                         FileManager.SaveCategoryImage(categorySprite.Category + "_select", textureBytes);
                     }
                 }
@@ -243,10 +243,10 @@ using UnityEngine.UI;
             // ignored and sends nothing.
             if (SelectedCategories.Any(x => x == index) || isVotingClosed)
                 return;
-            if (SelectedCategories.Count < 2 && SelectedCategories != null)
+            if (SelectedCategories.Count < maximumSelectedCategories && SelectedCategories != null)
             {
                 SelectedCategories.Add(index);
-                SetCategorySelectionText(maximumSelectedCategoris - SelectedCategories.Count);
+                SetCategorySelectionText(maximumSelectedCategories - SelectedCategories.Count);
                 // The vote is posted at once. Index matches the position in categorySprites
                 // because both come from the same fetched array.
                 StartCoroutine(SendCategory(categorySprites[index].Category.Trim()));
@@ -255,7 +255,7 @@ using UnityEngine.UI;
                 sender.GetComponent<CategoryButton>().IsSelected = true;
                 // When the second vote is in, every other button is disabled so the player cannot
                 // choose a third.
-                if (SelectedCategories.Count == 2)
+                if (SelectedCategories.Count == maximumSelectedCategories)
                 {
                     categoryPrefabs.ForEach(x =>
                     {
@@ -275,7 +275,7 @@ using UnityEngine.UI;
         /// </summary>
         public void LoadPreviousSelectedCategories()
         {
-            if (SelectedCategories != null && SelectedCategories.Count == maximumSelectedCategoris)
+            if (SelectedCategories != null && SelectedCategories.Count == maximumSelectedCategories)
             {
                 categoryPrefabs.ForEach(x =>
                 {
@@ -294,7 +294,7 @@ using UnityEngine.UI;
 
             }
 
-            SetCategorySelectionText(maximumSelectedCategoris - SelectedCategories.Count);
+            SetCategorySelectionText(maximumSelectedCategories - SelectedCategories.Count);
 
         }
 
@@ -334,11 +334,11 @@ using UnityEngine.UI;
         /// Examples: 2 gives "Select 2  categories!", 1 gives "Select 1 more category!", and 0 or
         /// less clears the text.
         /// </summary>
-        public void SetCategorySelectionText(int number = 2)
+        public void SetCategorySelectionText(int number = maximumSelectedCategories)
         {
             if (number > 0)
             {
-                CatText.text = string.Format("Select {0} {1} {2}!", number, number == 2 ? "" : "more", number == 1 ? "category" : "categories");
+                CatText.text = string.Format("Select {0} {1} {2}!", number, number == maximumSelectedCategories ? "" : "more", number == 1 ? "category" : "categories");
             }
             else
             {
