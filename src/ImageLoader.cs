@@ -21,7 +21,7 @@ public class ImageLoader : Singleton<ImageLoader>
     /// Shows each image that has a sprite, the images of play only in venue play, and hides the
     /// rest.
     /// </summary>
-    public void SetVisibile()
+    public void SetVisible()
     {
         bool venuePlay = mode == GameMode.Venue;
         Show(CategoryPanelVenueImage, venuePlay);
@@ -35,7 +35,7 @@ public class ImageLoader : Singleton<ImageLoader>
     public void ShowImagesByMode(GameMode mode)
     {
         this.mode = mode;
-        SetVisibile();
+        SetVisible();
     }
 
     void Show(Image image, bool show)

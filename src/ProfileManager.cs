@@ -483,8 +483,8 @@ public class ProfileManager : Singleton<ProfileManager>
 		{
 			// Same nullable read as the age. The value must be an int, unlike the token stored for
 			// social login.
-			int avaterIndex = gsProfile.GetInt(key).Value;
-			SetAvatarIndex(avaterIndex);
+			int avatarIndex = gsProfile.GetInt(key).Value;
+			SetAvatarIndex(avatarIndex);
 		}
 	}
 
@@ -594,8 +594,8 @@ public class ProfileManager : Singleton<ProfileManager>
 	#region prefference 
 	public void GetAvatarFromPrefs()
 	{
-		int avaterIndex = PlayerPrefs.GetInt("PlayerAvatar");
-		SetAvatarIndex(avaterIndex);
+		int avatarIndex = PlayerPrefs.GetInt("PlayerAvatar");
+		SetAvatarIndex(avatarIndex);
 	}
 	#endregion
 

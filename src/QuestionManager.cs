@@ -350,7 +350,7 @@ public class QuestionManager : Singleton<QuestionManager>
 			Invoke("SinglePlayerNextQuestion", TimeManager.ShowRightAnswerForSeconds);
 
 		if (string.Compare (userAnswer, currentRightAnswer, true) == 0) {
-			IncreamentRightAnswerCount();
+			IncrementRightAnswerCount();
 			Buttons[optionIndex].GetComponent<Image>().sprite = RightImage;
 			return true;
 		
@@ -378,7 +378,7 @@ public class QuestionManager : Singleton<QuestionManager>
 
 		if (string.Compare (userAnswer, currentRightAnswer, true) == 0) {
 			Debug.Log("checking right answer with quest num" +currentQuestion );
-			IncreamentRightAnswerCount();
+			IncrementRightAnswerCount();
 			// Reached only with a chosen option: an empty userAnswer never equals a non-empty
 			// right answer.
 			Buttons[answerIndex].GetComponent<Image>().sprite = RightImage;
@@ -560,7 +560,7 @@ public class QuestionManager : Singleton<QuestionManager>
 		AnswerTimer = time;
 	}
 
-	void IncreamentRightAnswerCount()
+	void IncrementRightAnswerCount()
 	{
 		RightCount++;
 

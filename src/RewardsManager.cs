@@ -169,7 +169,7 @@ public class RewardsManager : Singleton<RewardsManager>
                     Texture2D texture = www.texture;
                     Sprite img = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0, 0));
                     reward.RewardSprite = img;
-                    var bytes = Utility.GetBytesFromTextur(texture);
+                    var bytes = Utility.GetBytesFromTexture(texture);
                     // The image is saved to disk so the next run can load it from the cache
                     // instead.
                     FileManager.SaveRewardImage(reward.rewardId, bytes);

@@ -31,7 +31,7 @@ public class StatsManager : Singleton<StatsManager>
     public Text PassesText;
     const int AdExperience = 30;
     const int passesOnRegisteration = 3;
-    int adXpAccumalated = 0;
+    int adXpAccumulated = 0;
     string postText;
     public Text StarText;
 
@@ -150,7 +150,7 @@ public class StatsManager : Singleton<StatsManager>
     public void GiveAdvertisementXpBonus() {
         GooglePlayGamesManager.Instance.UnlockAchievement("ACHIEVEMENT_ID_WATCH_ADVERT");
         this.AddExperiencePoints(AdExperience);
-        this.adXpAccumalated += AdExperience;
+        this.adXpAccumulated += AdExperience;
         PlayerPrefs.SetInt("GiveAdExperience", 1);
         GamesparksManager.Instance.UpdateProfile(false);
     }
@@ -444,10 +444,10 @@ public class StatsManager : Singleton<StatsManager>
         // ad bonus only once.
         StarText.text = string.Format("+{0}", stars);
         EndGameRewardXPText.text = string.Format("+{0}", rewardXP);
-        AdBonusText.text = string.Format("+{0}", adXpAccumalated);
+        AdBonusText.text = string.Format("+{0}", adXpAccumulated);
 
         PlayerPrefs.DeleteKey("GiveAdExperience");
-        adXpAccumalated = 0;
+        adXpAccumulated = 0;
     }
     /// <summary>
     /// Restart this instance.

@@ -89,7 +89,7 @@ namespace Assets.Scripts
 		/// <summary>
 		/// The texture as PNG bytes, for the image cache.
 		/// </summary>
-		public static byte[] GetBytesFromTextur(Texture2D texture)
+		public static byte[] GetBytesFromTexture(Texture2D texture)
 		{
 			return texture.EncodeToPNG();
 		}

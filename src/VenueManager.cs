@@ -174,7 +174,7 @@ public class VenueManager : Singleton<VenueManager>
                 venue.sprite = Sprite.Create(www.texture,
                                              new Rect(0, 0, www.texture.width, www.texture.height),
                                              new Vector2(0, 0));
-                var bytes = Utility.GetBytesFromTextur(www.texture);
+                var bytes = Utility.GetBytesFromTexture(www.texture);
                 FileManager.SaveVenueImage(venue.venueId, bytes);
             }
             else
@@ -195,11 +195,11 @@ public class VenueManager : Singleton<VenueManager>
         Sprite image;
         if (string.IsNullOrEmpty(venueId))
         {
-            var homeVeneu = PlayerPrefs.GetString("PlayerHomeVenue");
-            homeVeneu = venues.All(x => string.Compare(x.description, homeVeneu, true) != 0)
-                            ? venues.FirstOrDefault().description : homeVeneu;
+            var homeVenue = PlayerPrefs.GetString("PlayerHomeVenue");
+            homeVenue = venues.All(x => string.Compare(x.description, homeVenue, true) != 0)
+                            ? venues.FirstOrDefault().description : homeVenue;
             image =
-                venues.FirstOrDefault(x => string.Compare(x.description, homeVeneu, true) == 0)
+                venues.FirstOrDefault(x => string.Compare(x.description, homeVenue, true) == 0)
                       .sprite;
         }
         else
@@ -213,7 +213,7 @@ public class VenueManager : Singleton<VenueManager>
         instance.RewardsVenueImage.sprite = image;
         instance.LobbyVenueLogo.sprite = image;
         instance.RewardsRegVenueImage.sprite = image;
-        instance.SetVisibile();
+        instance.SetVisible();
     }
 
     public List<VenuesResponse> GetAllVenues()

@@ -8,7 +8,7 @@ public class VenueStarsComponent : MonoBehaviour
     public VenueStarsComponent(string venue, string description, int starcount, string venueId)
     {
         this.Venue = venue;
-        this.Desscription = description;
+        this.Description = description;
         this.Count = starcount;
         this.VenueId = venueId;
     }
@@ -16,5 +16,5 @@ public class VenueStarsComponent : MonoBehaviour
     public string Venue { get; set; }
     public int Count { get; set; }
     public string VenueId { get; set; }
-    public string Desscription { get; set; }
+    public string Description { get; set; }
 }

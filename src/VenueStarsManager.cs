@@ -80,7 +80,7 @@ public class VenueStarsManager : Singleton<VenueStarsManager>
         starsComponent.Count = venueStar.AvailableStars;
         starsComponent.VenueId = venueStar.VenueId;
         starsComponent.Venue = venueStar.Venue;
-        starsComponent.Desscription = venueStar.Description;
+        starsComponent.Description = venueStar.Description;
         // Registration is checked when the panel is built, so the choice made here stays fixed for
         // that panel.
         if (RewardsPlatform.Instance.IsRewardRegComplete(venueStar.VenueId))
