@@ -144,7 +144,7 @@ class LifeLineManager : Singleton<LifeLineManager>
         }
 
         
-        remove = Utility.ShuffleArray<int>(remove);
+        remove = Utility.ShuffleArray(remove);
         QuestionManager.Instance.Buttons[remove[0]].GetComponent<Button>().interactable = false;
         QuestionManager.Instance.Buttons[remove[1]].GetComponent<Button>().interactable = false;
 
@@ -212,8 +212,7 @@ class LifeLineManager : Singleton<LifeLineManager>
 
     public void SaveLifeLinesToGS()
     {
-        string lifeLinesJSON = string.Empty;
-        lifeLinesJSON = JsonMapper.ToJson(LifeLines ?? new List<LifeLineCount>());
+        string lifeLinesJSON = JsonMapper.ToJson(LifeLines ?? new List<LifeLineCount>());
         GamesparksManager.Instance.UpdateJsonSet(new Dictionary<string, object>(){{"LifeLines", lifeLinesJSON}});
     }
 }

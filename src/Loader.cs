@@ -35,7 +35,7 @@ public class Loader : Singleton<Loader>
         {
             if (string.Equals(PlayerPrefs.GetString("Password"), "FB")) return;
             LoginModel model = new LoginModel(PlayerPrefs.GetString("PlayerUsername"),
-                PlayerPrefs.GetString("Password").ToString(), false);
+                PlayerPrefs.GetString("Password"), false);
             GamesparksManager.Instance.LoginPlayer(model, true);
         }
         else

@@ -92,19 +92,17 @@ public class NewDropDown : MonoBehaviour {
     public void Initialize(List<string> list)
     {
         ClearPanel();
-        valueList = new List<string>();
-
         valueList = list;
 
         for (int i = 0; i < valueList.Count; i++)
         {
-            RectTransform temp = Instantiate(prefab);
-            temp.Find("Value").GetComponent<Text>().text = valueList[i];
-            temp.Find("Tick").gameObject.SetActive(false);
+            RectTransform item = Instantiate(prefab);
+            item.Find("Value").GetComponent<Text>().text = valueList[i];
+            item.Find("Tick").gameObject.SetActive(false);
             // Each listener captures its own item, so a click passes back the clicked row.
-            temp.GetComponent<Button>().onClick.AddListener(() => { ChangeValue(temp); });
-            items.Add(temp);
-            temp.SetParent(itemsPanel.transform, false);
+            item.GetComponent<Button>().onClick.AddListener(() => { ChangeValue(item); });
+            items.Add(item);
+            item.SetParent(itemsPanel.transform, false);
         }
 
         ArrangeItemsOnPanel();
@@ -199,7 +197,6 @@ public class NewDropDown : MonoBehaviour {
     void ClearPanel()
     {
         items = new List<RectTransform>();
-        items.Clear();
         itemsPanel.offsetMin = itemsPanel.offsetMax = new Vector2(0, 0);
         int childCount = itemsPanel.childCount;
         List<GameObject> children = new List<GameObject>();
@@ -260,20 +257,20 @@ public class NewDropDown : MonoBehaviour {
     public void SelectValue(string val)
     {
         if (items == null || items.Count <= 0) return;
-        int temp = 0;
+        int index = 0;
         for (int i = 0; i < valueList.Count; i++)
         {
             if (string.Compare(valueList[i], val, true) == 0)
             {
-                temp = i;
+                index = i;
                 break;
             }
         }
 
 
-        if (items[temp] != null)
+        if (items[index] != null)
         {
-            ChangeValue(items[temp]);
+            ChangeValue(items[index]);
         }
     }
 

@@ -419,7 +419,7 @@ public class PanelManager : Singleton<PanelManager>
     {
 		// The stored flag equals 1 once the ad experience has been given. After that the ad is not
 		// offered again, and after a game the XP rewards are shown instead.
-		var gaveExperience = PlayerPrefs.GetInt("GiveAdExperience") == 1 ? true : false;	
+		var gaveExperience = PlayerPrefs.GetInt("GiveAdExperience") == 1;	
 		if (!gaveExperience) {
 
 			int tokens = StatsManager.Instance.CalculateXP();

@@ -149,7 +149,6 @@ public class RewardsPlatform : Singleton<RewardsPlatform> {
 	}
 
 	public IEnumerator GetStars(string venueId = null) {
-		StarsRequest model = new StarsRequest (RewardsProfile.RPPlayerId, null);
 		List <StarResponse> stars = new List<StarResponse>();
 		Dictionary<string, string> param = new Dictionary<string, string>();
 		param.Add("playerId", RewardsProfile.RPPlayerId);

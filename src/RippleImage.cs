@@ -16,7 +16,6 @@ class RippleImage: MonoBehaviour {
 
 			tempTime += Time.deltaTime;
 			float perc = tempTime/animTime;
-			float scale = 1.0f + (perc);
 			gameObject.transform.localScale = new Vector3(perc, perc, 1.0f);
 			Color imgColor = gameObject.GetComponent<Image>().color;
 			gameObject.GetComponent<Image>().color = new Color (
