@@ -1,5 +1,6 @@
-// jobs.md 1, 2, 6, 14, 16 (accounts on the GameSparks stand-in), and the taken-username,
-// used-e-mail and wrong-password paths of issue 4: one short test each, driven through the host.
+// Accounts on the GameSparks stand-in: register, log in, player data, global leaderboard and
+// profile edit, with the taken-username, used-e-mail and wrong-password paths, driven through the
+// host.
 using System.Text.RegularExpressions;
 using Stubs;
 using UnityEngine;
@@ -20,7 +21,7 @@ namespace Tests
 			return play.Restart();
 		}
 
-		// Job 1: bad fields are refused; a good form makes the account and opens Game with the
+		// Register: bad fields are refused; a good form makes the account and opens Game with the
 		// player's name, avatar and 3 passes.
 		[Fact]
 		public void RegisterNewPlayer()
@@ -51,7 +52,7 @@ namespace Tests
 			}
 		}
 
-		// Issue 4 / job 1's refusals: an e-mail the rewards API knows, then a username GameSparks
+		// Register's refusals: an e-mail the rewards API knows, then a username GameSparks
 		// has; neither makes an account nor leaves the login scene.
 		[Fact]
 		public void RegisterRefusesUsedEmailAndTakenUsername()
@@ -77,7 +78,7 @@ namespace Tests
 			}
 		}
 
-		// Job 2 and issue 4's wrong password: refused with an error, the right one opens Game, the
+		// Log in: a wrong password is refused with an error, the right one opens Game, the
 		// next start logs in by itself; a stale saved password falls back to the login screen.
 		[Fact]
 		public void LoginAndStayLoggedIn()
@@ -125,7 +126,7 @@ namespace Tests
 			}
 		}
 
-		// Job 6: after a new start, the Game scene shows the saved profile, XP bar and badge,
+		// Player data: after a new start, the Game scene shows the saved profile, XP bar and badge,
 		// passes, stars, lifelines, login streak and rewards account.
 		[Fact]
 		public void PlayerDataLoadedAfterLogin()
@@ -164,7 +165,7 @@ namespace Tests
 			}
 		}
 
-		// Job 14: rows rank, "name (Llevel)", score from the saved scores, best first; the player's
+		// Global leaderboard: rows rank, "name (Llevel)", score from the saved scores, best first; the player's
 		// own row below.
 		[Fact]
 		public void GlobalLeaderboard()
@@ -200,7 +201,7 @@ namespace Tests
 			}
 		}
 
-		// Job 16: the form is filled from the profile; a bad field is reported; a change is saved
+		// Edit profile: the form is filled from the profile; a bad field is reported; a change is saved
 		// and shown; a username another player has is refused.
 		[Fact]
 		public void EditProfile()

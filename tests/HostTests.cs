@@ -1,4 +1,4 @@
-// Issue 2: the login scene starts under the host and a command reaches a script.
+// The login scene starts under the host and a command reaches a script.
 using Xunit;
 
 namespace Tests

@@ -1,4 +1,5 @@
-// jobs.md 10, 18, 19, 21: one short test each, driven through the host's commands.
+// Lifelines, menus and the back button, pause and resume, and the small scene parts, driven
+// through the host's commands.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -33,7 +34,7 @@ namespace Tests
 			return output;
 		}
 
-		// Job 10: 50/50 disables two wrong answers; one lifeline per question; swap shows the reserve
+		// Lifelines: 50/50 disables two wrong answers; one lifeline per question; swap shows the reserve
 		// question; each use is saved; a right bonus answer gives one.
 		[Fact]
 		public void Lifelines()
@@ -70,7 +71,7 @@ namespace Tests
 			}
 		}
 
-		// Job 18: back pops the history; it asks before leaving the app or a game.
+		// Menus: back pops the history; it asks before leaving the app or a game.
 		[Fact]
 		public void MenusAndBackButton()
 		{
@@ -101,7 +102,7 @@ namespace Tests
 			}
 		}
 
-		// Job 19: a pause at the menu changes nothing; in a question or a lobby the timers move on by
+		// Pause: a pause at the menu changes nothing; in a question or a lobby the timers move on by
 		// the time away; a pause longer than RestartsAfterOnPause restarts the scene.
 		[Fact]
 		public void PauseAndResume()
@@ -117,7 +118,7 @@ namespace Tests
 				output += play.Do("pause 1");
 				Assert.InRange(Play.Number(play.Do("get QuestionManager.Timer")) - before, 0.9f, 1.4f);
 
-				// issue 16: away after the 15 s check, even past the question's end, the answer counts
+				// away after the 15 s check, even past the question's end, the answer counts
 				// once; the next question is still checked at its 15 s
 				output += play.AnswerRight() + play.Do("wait " + (15.5f - Play.Number(play.Do("get QuestionManager.Timer"))).ToString(System.Globalization.CultureInfo.InvariantCulture), "pause 1");
 				Assert.Equal(1, Play.Number(play.Do("get QuestionManager.RightCount")));
@@ -140,7 +141,7 @@ namespace Tests
 			}
 		}
 
-		// Job 21: small scene parts.
+		// Small scene parts.
 		[Fact]
 		public void SmallSceneParts()
 		{

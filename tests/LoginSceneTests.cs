@@ -1,5 +1,5 @@
-// jobs.md 3 (forgot password), 4 (Facebook login with extra details; share link), 5 (beacon venue),
-// and the profanity rule of jobs 1 and 16 (issue 7): one short test each, through the host's commands.
+// Forgot password, Facebook login with extra details and the link share, the beacon venue, and the
+// profanity rule of the register and profile forms, through the host's commands.
 using System;
 using System.IO;
 using System.Linq;
@@ -27,7 +27,7 @@ namespace Tests
 			return Regex.Match(body, @"is : ([A-Z0-9]+)").Groups[1].Value;
 		}
 
-		// Job 3: the key arrives by mail at the registered address; with it a new password is set and
+		// Forgot password: the key arrives by mail at the registered address; with it a new password is set and
 		// logs in; an empty username or a wrong key is refused.
 		[Fact]
 		public void ForgotPasswordMailsKeyThatSetsNewPassword()
@@ -62,7 +62,7 @@ namespace Tests
 			}
 		}
 
-		// Job 4: without an account from the run the Facebook login is cancelled; with one, the new
+		// Facebook: without an account from the run the Facebook login is cancelled; with one, the new
 		// social player picks a username and home venue and enters the game; the link share is made.
 		[Fact]
 		public void FacebookLoginWithExtraDetailsThenShare()
@@ -92,7 +92,7 @@ namespace Tests
 			}
 		}
 
-		// Job 5: a beacon in the login scene makes its venue active and preselects it on the register
+		// Beacon venue: a beacon in the login scene makes its venue active and preselects it on the register
 		// form; in the game another venue's beacon switches it, and the start panel finds its contest,
 		// whose questions start once however often it is looked up.
 		[Fact]
@@ -111,14 +111,14 @@ namespace Tests
 				output += play.Do("tap PanelManager.ShowStartPanel", "wait 1");
 				Assert.Contains("SessionId = 7777", play.Do("get SessionManager.SessionId"));
 				Assert.Contains("active=True", play.Do("show Canvas/WaitPanel"));
-				// issue 15: leaving and looking the contest up again stops the first countdown: questions start once
+				// leaving and looking the contest up again stops the first countdown: questions start once
 				output += play.Do("tap GameManager.ExitQuiz", "wait 95");
 				Assert.Equal("1/9", play.Shown("Canvas/GamePanel/QuestionPanel/QuestionCountText"));
 				Play.NoExceptions(output);
 			}
 		}
 
-		// Issue 7, jobs 1 and 16: a profane name or username is refused with "Keep it Clean Please";
+		// Register and edit profile: a profane name or username is refused with "Keep it Clean Please";
 		// e-mail and contest code skip the check.
 		[Fact]
 		public void ProfaneNamesRefusedButEmailAndContestCodeSkipTheCheck()

@@ -1,7 +1,5 @@
-// jobs.md 7 (quick game), 8 (venue contest by code), 9 (venue screen), issue 5's contest not found,
-// issue 3's lobby leaderboard, venue list and venue images, issue 10's late answer and venue screen,
-// issue 16's category image:
-// driven through the host's commands.
+// Quick game, venue contest by code (contest not found, lobby leaderboard, category image), and the
+// venue screen with its list and images, driven through the host's commands.
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -22,7 +20,7 @@ namespace Tests
 				"tap SessionManager.FindSession", "wait 1");
 		}
 
-		// Job 7: questions one by one with a timer; a right answer scores once by the time left, even
+		// Quick game: questions one by one with a timer; a right answer scores once by the time left, even
 		// late; the game over shows the score and the new high score. Venue images stay hidden.
 		[Fact]
 		public void QuickGameScoresRightAnswerOnceThenNewHighScore()
@@ -43,7 +41,7 @@ namespace Tests
 				Assert.Equal("2/10", play.Shown(Question + "QuestionCountText"));
 				output += play.Do("wait 10");
 				Assert.Equal("3/10", play.Shown(Question + "QuestionCountText"));
-				// issue 10: a right answer in the 2 s before the 15 s mark scores once, not again at 15 s
+				// a right answer in the 2 s before the 15 s mark scores once, not again at 15 s
 				var timer = Play.Number(play.Do("get QuestionManager.Timer"));
 				output += play.Do("wait " + (13.9f - timer).ToString(System.Globalization.CultureInfo.InvariantCulture));
 				score += 20 + (int)(17f - Play.Number(play.Do("get QuestionManager.Timer"))) * 3;
@@ -57,7 +55,7 @@ namespace Tests
 			}
 		}
 
-		// Job 8: a contest found by its code; two category votes sent and the third refused; voting
+		// Contest by code: a contest found by its code; two category votes sent and the third refused; voting
 		// closes and the questions start when the 30 s countdown ends; after the third question a
 		// lobby with the session leaderboard; game over; stars and XP awarded.
 		[Fact]
@@ -109,7 +107,7 @@ namespace Tests
 			}
 		}
 
-		// Job 9 without a beacon venue: no contest is looked up; the venue screen lists the fetched
+		// Venue screen without a beacon venue: no contest is looked up; the venue screen lists the fetched
 		// venues with the home venue chosen at registration selected, and back leaves it.
 		[Fact]
 		public void VenueScreenListsVenuesWithHomeVenueSelected()
@@ -127,7 +125,7 @@ namespace Tests
 				Assert.Equal("Select Venue", play.Shown(Venues + "/Placeholder"));
 				Assert.Contains("-> True", play.Do("tap VenueManager.IsVenueValid"));
 
-				// issue 10: back returns to the main menu; a second opening lists each venue once
+				// back returns to the main menu; a second opening lists each venue once
 				output += play.Do("tap PanelManager.BackFromSessionSetupPanel");
 				Assert.Contains("active=False", play.Do("show Canvas/SessionSetupPanel"));
 				Assert.Contains("MainMenuPanel", play.Do("get PanelManager.CurrentPanel"));
@@ -139,7 +137,7 @@ namespace Tests
 			}
 		}
 
-		// Issue 5: a code that is not a contest's shows "Unable to find a contest"; a code of the wrong
+		// A code that is not a contest's shows "Unable to find a contest"; a code of the wrong
 		// form looks nothing up.
 		[Fact]
 		public void ContestNotFound()

@@ -1,5 +1,5 @@
-// jobs.md 15: rewards and stars per venue, the redeem refused for want of stars (issue 5), and the
-// redeemed reward id left on screen (issue 10).
+// Rewards and stars per venue, the redeem refused for want of stars, and the redeemed reward id
+// left on screen.
 using System.IO;
 using Stubs.Server;
 using Xunit;
@@ -35,7 +35,7 @@ namespace Tests
 			return output + play.Do("tap PanelManager.ShowFinalRegisterPanel true", "wait 1", "click " + Stars + "#0/Static", "wait 2");
 		}
 
-		// Job 15: the rewards account is made at login; the programme is joined; the venue's rewards
+		// The rewards account is made at login; the programme is joined; the venue's rewards
 		// are listed, redeemable only with enough stars; redeeming with a server id gives a reward id.
 		[Fact]
 		public void RewardsAccountProgrammeAndRedeem()
@@ -55,7 +55,7 @@ namespace Tests
 					"type " + Redeem + "ServerFieldPanel/ServerId S-17", "click " + Redeem + "ServerFieldPanel/Confirm");
 				Assert.Contains("achievement unlocked: YOUR_REDEEM_ACHIEVEMENT_ID", redeem);
 				Assert.Contains("\"serverId\":\"S-17\",\"posRewardId\":\"POS-000001\"", File.ReadAllText(WebServers.StatePath));
-				// issue 10: the reward id stays until the player leaves; then what is left: 1 star, the pint gone (its limit is 1)
+				// the reward id stays until the player leaves; then what is left: 1 star, the pint gone (its limit is 1)
 				output += redeem + play.Do("wait 2");
 				Assert.DoesNotContain("scene Game", redeem);
 				Assert.Contains("active=True text=\"Reward Id : POS-000001\"", play.Do("show " + Redeem + "RewardLabel/RewardIdLabel"));
@@ -67,7 +67,7 @@ namespace Tests
 			}
 		}
 
-		// Issue 5: without enough stars the redeem button is off, and a redeem asked anyway (as from a
+		// Without enough stars the redeem button is off, and a redeem asked anyway (as from a
 		// list out of date) is refused by the server (500): no reward id, no restart, no stars taken.
 		[Fact]
 		public void RedeemRefusedForWantOfStars()

@@ -1,5 +1,5 @@
-// jobs.md 11, 12, 13, 17, 20 (issue 6: ads, store, XP boost, share, achievements): one short test
-// each, driven through the host's commands.
+// Ads, store, XP boost, share and achievements: one short test each, driven through the host's
+// commands.
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -13,7 +13,7 @@ namespace Tests
 		const string Rows = "Canvas/PurchasePanel/ProductPanel/ProductItems/#";
 		const string AdMessage = "Canvas/BonusAdPanel/OuterPanel/InnerPanel/Message";
 
-		// Job 11: game over adds the game's XP (1 a right answer in a quick game) with the level
+		// XP reward: game over adds the game's XP (1 a right answer in a quick game) with the level
 		// badge; a watched ad adds 30 more, shown on the reward screen.
 		[Fact]
 		public void XpRewardAndBonusAd()
@@ -38,7 +38,7 @@ namespace Tests
 			}
 		}
 
-		// Job 11's branches: an ad watched from the menu adds its XP without the reward screen; then,
+		// XP reward's branches: an ad watched from the menu adds its XP without the reward screen; then,
 		// after a game, ShowAdPanelAgain no longer offers the ad and goes to the reward screen.
 		[Fact]
 		public void AdFromMenuThenNotOfferedAgain()
@@ -58,7 +58,7 @@ namespace Tests
 			}
 		}
 
-		// Job 12: a row for each catalogue product; unpaid, a purchase grants nothing; paid (set by
+		// Store: a row for each catalogue product; unpaid, a purchase grants nothing; paid (set by
 		// this test), each product grants its item.
 		[Fact]
 		public void StoreRowsUnpaidThenPaid()
@@ -86,7 +86,7 @@ namespace Tests
 			}
 		}
 
-		// Job 13: a paid XP boost doubles the game's XP for 30 minutes, its timer on the main menu.
+		// XP boost: a paid XP boost doubles the game's XP for 30 minutes, its timer on the main menu.
 		[Fact]
 		public void XpBoostDoublesXpWithTimer()
 		{
@@ -106,7 +106,7 @@ namespace Tests
 			}
 		}
 
-		// Job 17: after a venue contest's question, the share carries the venue and the score, with
+		// Share score: after a venue contest's question, the share carries the venue and the score, with
 		// the screenshot.
 		[Fact]
 		public void ShareScoreCarriesVenueAndScore()
@@ -125,7 +125,7 @@ namespace Tests
 			}
 		}
 
-		// Job 20: milestones unlock their achievements once; the achievements screen lists them,
+		// Achievements: milestones unlock their achievements once; the achievements screen lists them,
 		// also on the next start.
 		[Fact]
 		public void AchievementsUnlockedOnceAndListed()
