@@ -73,7 +73,7 @@ public class StatsManager : Singleton<StatsManager>
     public int RequiredExperiencePoints { get; private set; }
 
     /// <summary>
-    /// How much is an error worth.
+    /// How much a right answer is worth before its time bonus.
     /// </summary>
     /// <value>The base score.</value>
     public int BaseScore
@@ -120,7 +120,7 @@ public class StatsManager : Singleton<StatsManager>
         LoadLoginDaysFromGS();
         // LoginDays has to be loaded before the login time, because the streak check changes and
         // saves LoginDays.
-        LoadloginTimeFromGS();
+        LoadLoginTimeFromGS();
         BonusQuestionsAnsweredFromGS();
         LoadTotalGamesPlayedFromGS();
         LoadTotalStarsFromGS();
@@ -529,12 +529,12 @@ public class StatsManager : Singleton<StatsManager>
     }
 
     /// <summary>
-    /// Adds the error score.
+    /// Adds a right answer's score: the base score and the time bonus.
     /// </summary>
-    /// <param name="val">Value.</param>
-    public void AddRightAnswerScore(int val)
+    /// <param name="timeBonus">Time bonus.</param>
+    public void AddRightAnswerScore(int timeBonus)
     {
-        AddScore(BaseScore + val);
+        AddScore(BaseScore + timeBonus);
     }
 
     /// <summary>
@@ -957,9 +957,9 @@ public class StatsManager : Singleton<StatsManager>
 
 
     /// <summary>
-    /// Loadlogintimes the fromGS.
+    /// Loads the login time from GS.
     /// </summary>
-    public void LoadloginTimeFromGS()
+    public void LoadLoginTimeFromGS()
     {
         DateTime timeNow = System.DateTime.Now;
         this.CurrentLoginTime = timeNow;
